@@ -3,4 +3,4 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build MELSAVIA.slnx -c Release
-xvfb-run -a dotnet test MELSAVIA.slnx -c Release --no-build
+xvfb-run -a dotnet test MELSAVIA.slnx -c Release --no-build -m:1

@@ -2728,6 +2728,7 @@ namespace ZenroVia
                         }
 
                         dtTable_Ord = GVar.Db.GetDataTable(sSql, true);
+                        bReturn_Search = false;
                     }
 
                     if (dtTable_Ord == null)
@@ -2751,6 +2752,7 @@ namespace ZenroVia
                         sSql += " a.g5_kcode = " + _nRow["code"].ToString();
                         sSql += " AND a.g5_pmcode = '" + GMod.CnvSQLData(nRow_Ord["detail_goodsNo"].ToString()) + "'";
                         dtTable_Ord = GVar.Db.GetDataTable(sSql, true);
+                        bReturn_Search = false;
                     }
 
                     if (dtTable_Ord == null)

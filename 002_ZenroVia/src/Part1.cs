@@ -627,6 +627,8 @@ namespace ZenroVia
     /// </summary>
     class RepairListTable
     {
+        public enum RepairType { SaleDayPcnt = 4 } // 일자별 재계산(cale_date 기록) 유형
+
         public static int InsertList(MjLib.DB.Database _db, int _iType, int _iKey , string _sDate = "", bool _bComPulsion = false)
         {
             string strQuery = string.Empty;

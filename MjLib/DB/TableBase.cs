@@ -40,7 +40,7 @@ namespace MjLib.DB
         public enum TaxType { NORMAL_TAX = 1 }
 
         /// <summary>부가세 계산 방식 (customers.vattype)</summary>
-        public enum TaxCalculateType { }
+        public enum TaxCalculateType { ROUND = 0, FLOOR = 1, CEIL = 2 }
 
         private static readonly Type[] DIGIT_TYPES = { typeof(Int64), typeof(Int32), typeof(Int16), typeof(SByte), typeof(bool), typeof(Double), typeof(Byte) };
 
