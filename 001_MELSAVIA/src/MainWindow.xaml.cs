@@ -1244,7 +1244,7 @@ namespace MELSAVIA
 			sDBName = GVar.Db.DbName;
 			sDBUser = GVar.Db.DbUser.Replace("_m1", "_m2");
 			Database myDb = new DbMySQL();
-			sDBPwd = "ENCRYPTED_DB_PASSWORD";
+			sDBPwd = Settings.Default.DbPasswordM2;
 			sDBPwd = Crypto.DecryptAES128(sDBPwd, GVar.CRYPT_KEY);
 
 			if (myDb.OpenDB(sDBHost, sDBName, sDBUser, sDBPwd, true, ";allow user variables=true;CharSet=utf8;default command timeout=3600;"))
