@@ -2177,7 +2177,7 @@ namespace ZenroVia
                 _dtRowSaleDet["consignee_addr_d"] = _nRow["receiverAddressSub"].ToString();
                 _dtRowSaleDet["consignee_telno"] = _nRow["receiverPhone"].ToString();
                 _dtRowSaleDet["consignee_hpno"] = _nRow["receiverCellPhone"].ToString();
-                _dtRowSaleDet["transport_msg"] = GMod.KorPad(_nRow["orderMemo"].ToString(), 100, false).Trim();
+                _dtRowSaleDet["transport_msg"] = this.KorPad(_nRow["orderMemo"].ToString(), 100, false).Trim();
                 _dtRowSaleDet["tracking_number"] = _nRow["detail_invoiceNo"].ToString(); ;
 
                 int iFreight_Term;
@@ -2333,7 +2333,7 @@ namespace ZenroVia
                 _dtRowSaleDet["consignee_addr_d"] = _nRow["receiverAddressSub"].ToString();
                 _dtRowSaleDet["consignee_telno"] = _nRow["receiverPhone"].ToString();
                 _dtRowSaleDet["consignee_hpno"] = _nRow["receiverCellPhone"].ToString();
-                _dtRowSaleDet["transport_msg"] = GMod.KorPad(_nRow["orderMemo"].ToString(), 100, false).Trim();
+                _dtRowSaleDet["transport_msg"] = this.KorPad(_nRow["orderMemo"].ToString(), 100, false).Trim();
                 _dtRowSaleDet["tracking_number"] = _nRow["detail_invoiceNo"].ToString(); ;
 
                 int iFreight_Term = 0;

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Windows.Forms;
 
 namespace ZenroVia
@@ -56,50 +55,6 @@ namespace ZenroVia
 
             if (_isShowMessageBox)
                 MessageBox.Show(_msg + Environment.NewLine + _ex.Message, "오류");
-        }
-
-        /// <summary>
-        /// 왼쪽이나 오른쪽을 공백으로 채움 (한글 2바이트(CP949) 기준 길이, 한글이 잘리면 공백으로 대체)
-        /// </summary>
-        /// <param name="text">원본 문자열</param>
-        /// <param name="length">총 길이(바이트)</param>
-        /// <param name="isLeftPad">왼쪽 공백 여부</param>
-        public static string KorPad(string text, int length, bool isLeftPad)
-        {
-            if (length == 0)
-                return "";
-
-            Encoding encKor = Encoding.GetEncoding(949);
-            byte[] bPadded = new byte[length];
-            for (int i = 0; i < bPadded.Length; i++)
-                bPadded[i] = (byte)' ';
-
-            if (text == null)
-                return encKor.GetString(bPadded);
-
-            byte[] bTarget = encKor.GetBytes(text);
-
-            if (bTarget.Length <= length)
-            {
-                Array.Copy(bTarget, 0, bPadded, isLeftPad ? length - bTarget.Length : 0, bTarget.Length);
-            }
-            else
-            {
-                int iCount = 0;
-                for (int i = length - 1; i >= 0; i--)
-                {
-                    if ((bTarget[i] & 0x80) == 0)
-                        break;
-                    iCount++;
-                }
-
-                if (iCount % 2 == 1)
-                    bTarget[length - 1] = (byte)' ';
-
-                Array.Copy(bTarget, 0, bPadded, 0, length);
-            }
-
-            return encKor.GetString(bPadded);
         }
 
         /// <summary>

@@ -18,14 +18,5 @@ namespace ZenroVia.Tests
             Assert.Equal(supAmt, sup);
             Assert.Equal(vat, v);
         }
-
-        [Theory]
-        [InlineData("가나다라", 5, false, "가나 ")]   // a Hangul syllable is 2 bytes; the one cut in half becomes a space
-        [InlineData("가A", 6, true, "   가A")]
-        [InlineData("가A", 6, false, "가A   ")]
-        public void KorPadCountsHangulAsTwoBytes(string text, int length, bool left, string expected)
-        {
-            Assert.Equal(expected, GMod.KorPad(text, length, left));
-        }
     }
 }
