@@ -166,7 +166,7 @@ namespace MjLib.DB
             return _sb.Length > 0 ? _sb.Append(", ") : _sb;
         }
 
-        protected static string FormatA(object _value)
+        protected internal static string FormatA(object _value)
         {
             if (_value == null || _value == DBNull.Value)
                 return "NULL";
@@ -178,7 +178,7 @@ namespace MjLib.DB
             return "'" + EscapeString(text) + "'";
         }
 
-        protected static string FormatN(object _value)
+        protected internal static string FormatN(object _value)
         {
             if (_value == null || _value == DBNull.Value)
                 return "NULL";

@@ -45,6 +45,7 @@ namespace MjLib.DB
         private static readonly Type[] DIGIT_TYPES = { typeof(Int64), typeof(Int32), typeof(Int16), typeof(SByte), typeof(bool), typeof(Double), typeof(Byte) };
 
         protected Database m_db;
+        private readonly bool m_isNumericKey;
 
         public string TableName { get; private set; }
         public string KeyField { get; private set; }
@@ -64,6 +65,7 @@ namespace MjLib.DB
             TableName = _tableName;
             KeyField = _keyField;
             KeyField2 = _keyField2;
+            m_isNumericKey = _isNumericKey;
             LastInvalidErrMessage = string.Empty;
         }
 
@@ -157,7 +159,7 @@ namespace MjLib.DB
                 return Convert.ToInt32(rows[rows.IndexOf(_dtRow) + 1][KeyField2]);
             }
 
-            string where = KeyField + " = " + _dtRow[KeyField];
+            string where = KeyField + " = " + KeyValue(_dtRow);
             if (!string.IsNullOrEmpty(_addWhere))
                 where += " AND " + _addWhere;
             if (!string.IsNullOrEmpty(_addWhere2))
@@ -184,7 +186,7 @@ namespace MjLib.DB
         {
             // 키 충돌을 피하려고 뒤의 순번부터 옮깁니다.
             m_db.ExecuteNonQuerySilent(string.Format("UPDATE {0} SET {1} = {1} + {2} WHERE {3} = {4} AND {1} >= {5} ORDER BY {1} DESC"
-                , TableName, KeyField2, _shift, KeyField, _dtRow[KeyField], _seq));
+                , TableName, KeyField2, _shift, KeyField, KeyValue(_dtRow), _seq));
 
             foreach (DataRow row in _dtRow.Table.Rows)
             {
@@ -193,11 +195,26 @@ namespace MjLib.DB
                 int seq = Convert.ToInt32(row[KeyField2]);
                 if (seq >= _seq)
                 {
+                    // 사용자가 고치고 아직 저장하지 않은 값은 그대로 두고, DB 에서 옮긴 순번만 저장된 값으로 바꿉니다.
+                    object[] edited = row.RowState == DataRowState.Modified ? row.ItemArray : null;
+                    if (edited != null)
+                        row.RejectChanges();
                     row[KeyField2] = seq + _shift;
                     if (row.RowState == DataRowState.Modified)
                         row.AcceptChanges();
+                    if (edited != null)
+                    {
+                        edited[row.Table.Columns[KeyField2].Ordinal] = seq + _shift;
+                        row.ItemArray = edited;
+                    }
                 }
             }
+        }
+
+        /// <summary>SQL 조건에 넣을 마스터 키 값 (문자 키이면 따옴표로 묶고 이스케이프)</summary>
+        private string KeyValue(DataRow _dtRow)
+        {
+            return m_isNumericKey ? Database.FormatN(_dtRow[KeyField]) : Database.FormatA(_dtRow[KeyField]);
         }
 
         /// <summary>값이 다를 때만 대입합니다 (같으면 행 상태가 그대로 남습니다).</summary>

@@ -112,5 +112,41 @@ namespace MjLib.Tests
             Assert.Equal(DataRowState.Modified, row.RowState);
             Assert.Equal(11.5, (double)row["amt"]);
         }
+
+        [Fact]
+        public void DetailSequencesQuoteTextKeysAndKeepPendingEdits()
+        {
+            m_db.ExecuteNonQuerySilent("CREATE TEMPORARY TABLE t_det (code VARCHAR(20), seq INT, txt VARCHAR(20))");
+            m_db.ExecuteNonQuerySilent("INSERT INTO t_det VALUES ('A-1', 1, 'a'), ('A-1', 2, 'b'), ('A-2', 7, 'c')");
+            var table = new TextKeyDetail(m_db);
+            DataTable dt = m_db.GetDataTable("SELECT * FROM t_det WHERE code = 'A-1' ORDER BY seq", true, true);
+
+            DataRow last = table.GetNewRow(dt);
+            last["code"] = "A-1";
+            Assert.Equal(3, table.NewSeq(last));
+            dt.Rows.Remove(last);
+
+            // a row inserted between saved rows shifts the later ones; an edit not yet saved stays pending
+            DataRow second = dt.Rows[1];
+            second["txt"] = "B";
+            DataRow mid = table.GetNewRow(dt, 1);
+            mid["code"] = "A-1";
+            int seq = table.NewSeq(mid);
+            Assert.Equal(2, seq);
+            table.ShiftFrom(seq, mid);
+
+            Assert.Equal(DataRowState.Modified, second.RowState);
+            Assert.Equal(3, second["seq", DataRowVersion.Original]);
+            Assert.Equal(3, second["seq"]);
+            Assert.Equal("B", second["txt"]);
+            Assert.Equal("1:a|3:b|7:c", m_db.ExecuteScalar("SELECT GROUP_CONCAT(seq, ':', txt ORDER BY seq SEPARATOR '|') FROM t_det", true));
+        }
+
+        private class TextKeyDetail : TableBase
+        {
+            public TextKeyDetail(Database _db) : base(_db, "t_det", "code", false, "seq", true) { }
+            public int NewSeq(DataRow _row) => GetNewDtlSeq(_row, "", "");
+            public void ShiftFrom(int _seq, DataRow _row) => InsertMidRow(_seq, _row, 1);
+        }
     }
 }
