@@ -681,11 +681,13 @@ namespace ZenroVia
                     curDateTime1 = date;
                     curDateTime2 = month;
                 }
-                if (curDateTime1 != date || inx == _dtTable.Rows.Count - 1)
+                //마지막 행이 앞 행과 날짜가 다르면 먼저 앞 날짜의 합계를 넣고, 그 행을 마지막 행으로 한 번 더 봄
+                bool isLastRow = inx == _dtTable.Rows.Count - 1 && curDateTime1 == date;
+                if (curDateTime1 != date || isLastRow)
                 {
                     DataRow addRow;
                     //새로운 일간 합계 INSERT
-                    if (inx == _dtTable.Rows.Count - 1)
+                    if (isLastRow)
                     {
                         for (int i = 0; i < _sumFields.Length; i++)
                         {
@@ -717,11 +719,11 @@ namespace ZenroVia
 
                     curDateTime1 = date;
                 }
-                if (curDateTime2 != month || inx >= _dtTable.Rows.Count - 1)
+                if (curDateTime2 != month || isLastRow)
                 {
                     DataRow addRow;
                     //새로운 월간 합계 INSERT
-                    if (inx == _dtTable.Rows.Count - 1)
+                    if (isLastRow && inx == _dtTable.Rows.Count - 1)
                         inx++;
 
                     //월별 합계금액 누계에 반영
@@ -754,12 +756,18 @@ namespace ZenroVia
                     _dtTable.Rows.InsertAt(addRow, inx);
                     inx++;
 
-                    if (inx == _dtTable.Rows.Count - 1)
+                    if (isLastRow && inx == _dtTable.Rows.Count - 1)
                         break;
 
                     Array.Clear(monthlyTot, 0, monthlyTot.Length);
 
                     curDateTime2 = month;
+                }
+
+                if (!isLastRow && inx == _dtTable.Rows.Count - 1)
+                {
+                    inx--;
+                    continue;
                 }
 
                 for (int i = 0; i < _sumFields.Length; i++)

@@ -89,7 +89,7 @@ namespace ZenroVia
 
                     CompulsionClose();
 
-                    System.Threading.Thread.Sleep(2000);
+                    System.Threading.Thread.Sleep(1000);
                 }
 
             }
@@ -609,22 +609,26 @@ namespace ZenroVia
 
             if (GVar.Db.ExecuteNonQuerySilent(sSql) > 0)
             {
-                sSql = " SELECT a.code, a.g5_kcode, a.pcode, SUM(b.qty) AS qty";
+                //재고가 없는 상품도 0 으로 보내고, 각 건은 그 건의 고도몰 키(사업장)로 보냄
+                sSql = " SELECT a.code, a.g5_kcode, a.pcode, IFNULL(SUM(b.qty), 0) AS qty, k.partner_key, k.api_key";
                 sSql += " FROM melsavia_collect_stock AS a";
-                sSql += " INNER JOIN stock_current AS b ON a.pcode=b.pcode";
+                sSql += " LEFT JOIN godo5_key AS k ON a.g5_kcode = k.code";
+                sSql += " LEFT JOIN stock_current AS b ON a.pcode=b.pcode AND b.ocode = k.ocode";
                 sSql += " WHERE a.trans_state = 1";
-                sSql += " AND b.ocode = " + iOcode;
-                sSql += " GROUP BY a.code, a.g5_kcode, a.pcode";
+                sSql += " GROUP BY a.code, a.g5_kcode, a.pcode, k.partner_key, k.api_key";
 
                 DataTable dt = GVar.Db.GetDataTable(sSql, true);
 
                 if (dt == null)
                 {
+                    //처리중으로 바꾼 건은 대기상태로 되돌림
+                    GVar.Db.ExecuteNonQuerySilent("UPDATE melsavia_collect_stock SET trans_state = 0 WHERE trans_state = 1");
                     return;
                 }
 
                 if (dt.Rows.Count <= 0)
                 {
+                    GVar.Db.ExecuteNonQuerySilent("UPDATE melsavia_collect_stock SET trans_state = 0 WHERE trans_state = 1");
                     return;
                 }
                 string sPcode = "";
@@ -633,6 +637,9 @@ namespace ZenroVia
                 foreach (DataRow nRow in dt.Rows)
                 {
                     int iNidx = GMod.ConvertToInt(nRow["code"]);
+                    sKey = nRow["g5_kcode"].ToString();
+                    sPartner_Key = nRow["partner_key"].ToString();
+                    sApi_Key = nRow["api_key"].ToString();
                     sPcode = nRow["pcode"].ToString();
                     dStock = GMod.ConvertToDouble(nRow["qty"]);
                     string sLogM = "";

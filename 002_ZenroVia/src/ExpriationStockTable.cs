@@ -803,7 +803,10 @@ namespace ZenroVia
                         if (_nDr["expriation_midx"].ToString() != "")
                         {
                             DBUpdateJego(_db, _nDr["expriation_midx"].ToString(), (-1d) * ((double)_nDr["qty"]));
-                            DBDeleteMidxKey(_db, 2, _sMidx);
+                            //이 줄로 옮겨진 입고 한 건만 삭제 (같은 이동의 다른 줄은 남김)
+                            _db.ExecuteNonQuerySilent("DELETE FROM " + TABLE_NAME + " WHERE in_type = 2 AND link_key_mast = '" + _sMidx + "'"
+                                + " AND (expriation_date, f_qty) = (SELECT expriation_date, qty FROM stock_move_expriation WHERE midx = " + _sMidx + " AND expriation_seq = " + _sExpSeq + ")"
+                                + " LIMIT 1");
                         }
                     }
                 }

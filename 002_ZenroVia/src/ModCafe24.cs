@@ -193,7 +193,7 @@ namespace ZenroVia
             if (m_KeyRow == null)
                 return false;
 
-            DataTable dtProd = _db.GetDataTable("SELECT product_no, product_code, option_code FROM cafe24_prod WHERE c24_kcode = " + _sShopNo + " AND pcode = " + _sPcode, true);
+            DataTable dtProd = _db.GetDataTableParams("SELECT product_no, product_code, option_code FROM cafe24_prod WHERE c24_kcode = @p0 AND pcode = @p1", true, _sShopNo, _sPcode);
             if (dtProd == null)
                 return false;
 

@@ -26,6 +26,7 @@ namespace ZenroVia
     public static class ModGodo5
     {
         private const string DEFAULT_API_URL = "https://openhub.godo.co.kr/godomall5/";
+        private const string DEFAULT_STOCK_DATA_URL = "http://{ip}:8086/";
 
         //Total 표 : 주문당 1행
         private static readonly string[] m_arrOrderCols = { "orderNo", "orderStatus", "orderDate", "orderName", "memNo", "memId", "settlePrice",
@@ -54,6 +55,20 @@ namespace ZenroVia
                 string sUrl = ConfigurationManager.AppSettings["GodoApiUrl"];
                 if (string.IsNullOrEmpty(sUrl)) sUrl = DEFAULT_API_URL;
                 return sUrl.EndsWith("/") ? sUrl : sUrl + "/";
+            }
+        }
+
+        /// <summary>
+        /// 고도몰 서버가 재고 XML 을 가지러 오는 이 PC 의 주소 (appSetting "GodoStockDataUrl", {ip} 는 이 PC 의 IP)
+        /// </summary>
+        private static Uri StockDataUrl
+        {
+            get
+            {
+                string sUrl = ConfigurationManager.AppSettings["GodoStockDataUrl"];
+                if (string.IsNullOrEmpty(sUrl)) sUrl = DEFAULT_STOCK_DATA_URL;
+                sUrl = sUrl.Replace("{ip}", GVar.MyPC.ExternalIPAddress);
+                return new Uri(sUrl.EndsWith("/") ? sUrl : sUrl + "/");
             }
         }
 
@@ -97,7 +112,7 @@ namespace ZenroVia
 
         /// <summary>
         /// 상품재고변경 : godo5_prod 매핑(상품번호 g5_pmcode, 옵션번호 g5_pdcode)으로 재고를 전송
-        /// Goods_Stock 은 재고 XML 을 data_url 로 받아 간다 → 한 번 응답하는 주소를 열어 두고 요청
+        /// Goods_Stock 은 재고 XML 을 data_url 로 받아 간다 → 고도몰 서버가 들어올 수 있는 이 PC 의 주소(StockDataUrl)에 한 번 응답하는 곳을 열어 두고 요청
         /// </summary>
         public static bool GodoProdUpdate(Database _db, string _sKey, string _sPartner_Key, string _sApi_Key, string _sPcode, double _dStock,
             out string _sMessage, bool _bLog = true)
@@ -105,11 +120,11 @@ namespace ZenroVia
             _sMessage = "";
 
             string sSql = "SELECT a.g5_pmcode, a.g5_pdcode FROM godo5_prod AS a";
-            sSql += " WHERE a.g5_kcode = " + _sKey;
-            sSql += " AND a.pcode = " + _sPcode;
+            sSql += " WHERE a.g5_kcode = @p0";
+            sSql += " AND a.pcode = @p1";
             sSql += " ORDER BY a.g5_pmcode, a.g5_pdcode";
 
-            DataTable dtProd = _db.GetDataTable(sSql, true);
+            DataTable dtProd = _db.GetDataTableParams(sSql, true, _sKey, _sPcode);
             if (dtProd == null || dtProd.Rows.Count == 0)
             {
                 _sMessage = "고도몰 상품과 매핑되지않았습니다.";
@@ -118,11 +133,13 @@ namespace ZenroVia
 
             string sDataXml = MakeStockXml(dtProd, _dStock);
 
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            TcpListener listener = null;
             try
             {
+                Uri dataUrl = StockDataUrl;
+                listener = new TcpListener(IPAddress.Any, dataUrl.Port);
                 listener.Start();
-                string sDataUrl = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/godo5_stock_" + _sPcode + ".xml";
+                string sDataUrl = dataUrl + "godo5_stock_" + _sPcode + ".xml";
                 Task serve = Task.Run(() => ServeOnce(listener, sDataXml));
 
                 NameValueCollection param = new NameValueCollection();
@@ -140,7 +157,7 @@ namespace ZenroVia
             }
             finally
             {
-                listener.Stop();
+                if (listener != null) listener.Stop();
             }
         }
 

@@ -918,7 +918,7 @@ namespace ZenroVia
 
             tblBeginCust = GVar.Db.GetDataTable(sQuery, true, true);
 
-            if (tblBeginCust.Rows.Count == 0)
+            if (tblBeginCust == null || tblBeginCust.Rows.Count == 0)
                 return 0;
 
             sQuery = "SELECT m.ccode, SUM(d.tot_amt) AS sumval FROM " + sBuyKey + " AS m";
@@ -971,7 +971,7 @@ namespace ZenroVia
                     decBeginValue = System.Convert.ToDecimal(0);
                 }
 
-                if (tblMonthCust.Rows.Count > 0)
+                if (tblMonthCust != null && tblMonthCust.Rows.Count > 0)
                 {
                     foreach (DataRow drSum in tblMonthCust.Select(" ccode = " + dr["code"].ToString()))
                     {
@@ -1042,7 +1042,7 @@ namespace ZenroVia
 
             tblBeginCust = GVar.Db.GetDataTable(sQuery, true, true);
 
-            if (tblBeginCust.Rows.Count == 0)
+            if (tblBeginCust == null || tblBeginCust.Rows.Count == 0)
                 return 0;
 
             sQuery = "SELECT m.ccode, SUM(d.tot_amt) AS sumval FROM " + sBuyKey + " AS m";
@@ -1095,7 +1095,7 @@ namespace ZenroVia
                     decBeginValue = System.Convert.ToDecimal(0);
                 }
 
-                if (tblMonthCust.Rows.Count > 0)
+                if (tblMonthCust != null && tblMonthCust.Rows.Count > 0)
                 {
                     foreach (DataRow drSum in tblMonthCust.Select(" ccode = " + dr["code"].ToString()))
                     {

@@ -1969,7 +1969,7 @@ namespace ZenroVia
                 {
                     _curVer = DataRowVersion.Original;
                     _logno = string.Empty;
-                    _seq = GMod.ConvertToInt(_dtRowDet[DET_SEQ]);    //원본순번
+                    _seq = GMod.ConvertToInt(_dtRowDet[DET_SEQ, DataRowVersion.Original]);    //원본순번
                 }
                 else //변경본
                 {
@@ -2005,7 +2005,7 @@ namespace ZenroVia
                 m_db.InsertAppendN(sb, _dtRowMst[MAST_CODE, _curVer]);
                 m_db.InsertAppendN(sb, _seq);
                 m_db.InsertAppendD(sb, _dtRowMst["dealdate", _curVer]);
-                m_db.InsertAppendN(sb, _dtRowMst["ocode"]);
+                m_db.InsertAppendN(sb, _dtRowMst["ocode", _curVer]);
                 m_db.InsertAppendN(sb, _dtRowDet["scode", _curVer]);
                 m_db.InsertAppendN(sb, _dtRowMst["ccode", _curVer]);
                 m_db.InsertAppendN(sb, _dtRowDet["pcode", _curVer]);

@@ -607,6 +607,7 @@ namespace ZenroVia
 					if (arrayCount > 0)
 					{
 						acntBook.DeleteAllDetails();
+						DeleteAccountbook(_saleMidx, true);
 					}
 				}
 

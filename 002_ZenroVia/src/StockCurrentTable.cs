@@ -53,6 +53,7 @@ namespace ZenroVia
                     sQuery = "SELECT pcode";
                     sQuery += " FROM melsavia_collect_stock";
                     sQuery += " WHERE trans_state = 0";
+                    sQuery += "   AND g5_kcode=" + sGodoKey;
                     sQuery += "   AND pcode=" + _iPcode.ToString();
 
                     DataTable dtCollect = _db.GetDataTable(sQuery, true, false);
@@ -151,6 +152,8 @@ namespace ZenroVia
             sQuery += " AND (ABS(b.qty) > ABS(b.out_tot_qty) OR b.qty = 0)";
             sQuery += " AND c.cust_cate_code <> 2";
             sQuery += " AND b.pcode  = " + _iPcode.ToString();
+            if (_OCode > 0)
+                sQuery += " AND a.ocode = " + _OCode.ToString();
             //도소매처일 경우 수주잔량 표시
             sQuery += " UNION ALL";
             sQuery += " SELECT SUM(b.dis_qty) AS non_qty";
@@ -162,6 +165,8 @@ namespace ZenroVia
             sQuery += " AND b.dis_qty > 0";
             sQuery += " AND c.cust_cate_code = 2";
             sQuery += " AND b.pcode = " + _iPcode.ToString();
+            if (_OCode > 0)
+                sQuery += " AND a.ocode = " + _OCode.ToString();
 
             //구매주문잔량
             sQuery += " UNION ALL";
@@ -174,6 +179,8 @@ namespace ZenroVia
             sQuery += " WHERE";
             sQuery += " b.pcode = " + _iPcode.ToString();
             sQuery += " AND (ABS(b.qty) > ABS(b.out_tot_qty) OR b.qty = 0)";
+            if (_OCode > 0)
+                sQuery += " AND a.ocode = " + _OCode.ToString();
             sQuery += " AND b.midx_cnt != 0) AS b ON a.midx = b.midx_cnt AND a.seq = b.seq_cnt";
             sQuery += " WHERE";
             sQuery += " a.pcode = " + _iPcode.ToString();
@@ -214,6 +221,8 @@ namespace ZenroVia
             sQuery += " a.ocode = " + _OCode.ToString();
 
             dtKey = _db.GetDataTable(sQuery, true, true);
+            if (dtKey == null)
+                return false;
             if (dtKey.Rows.Count > 0)
             {
                 double? allalorQty = GetAllalorKeepStock(_iPcode, _OCode);
@@ -243,7 +252,6 @@ namespace ZenroVia
                         result = false;
                         continue;
                     }
-                    result = true;
                 }
             }
             return result;
@@ -263,6 +271,8 @@ namespace ZenroVia
             sQuery += " a.ocode = " + _OCode.ToString();
 
             dtKey = _db.GetDataTable(sQuery, true, true);
+            if (dtKey == null)
+                return false;
             if (dtKey.Rows.Count > 0)
             {
                 double? allalorQty = GetAllalorKeepStock(_iPcode, _OCode);
@@ -289,7 +299,6 @@ namespace ZenroVia
                         result = false;
                         continue;
                     }
-                    result = true;
                 }
             }
             return result;

@@ -20,6 +20,8 @@ namespace MjLib.DB
 
         /// <summary>조회 결과 테이블. 오류이면 null, 자료가 없으면 행이 없는 테이블.</summary>
         public abstract DataTable GetDataTable(string _sql, bool _isSilent = false, bool _isTyped = false);
+        /// <summary>값을 SQL 문장에 넣지 않고 매개변수 @p0, @p1 … 로 넘기는 조회. 오류이면 null.</summary>
+        public abstract DataTable GetDataTableParams(string _sql, bool _isSilent, params object[] _values);
         public abstract int ExecuteNonQuery(string _sql);
         public abstract int ExecuteNonQuerySilent(string _sql);
         /// <summary>첫 행 첫 열의 값 그대로. 행이 없으면 null, NULL 이면 DBNull.Value.</summary>

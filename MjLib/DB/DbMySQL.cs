@@ -76,6 +76,11 @@ namespace MjLib.DB
 
         public override DataTable GetDataTable(string _sql, bool _isSilent = false, bool _isTyped = false)
         {
+            return GetDataTableParams(_sql, _isSilent);
+        }
+
+        public override DataTable GetDataTableParams(string _sql, bool _isSilent, params object[] _values)
+        {
             lock (m_lock)
             {
                 try
@@ -83,6 +88,8 @@ namespace MjLib.DB
                     using (var cmd = CreateCommand(_sql))
                     using (var adapter = new MySqlDataAdapter(cmd))
                     {
+                        for (int i = 0; i < _values.Length; i++)
+                            cmd.Parameters.AddWithValue("@p" + i, _values[i]);
                         var dt = new DataTable();
                         adapter.Fill(dt);
                         return dt;

@@ -37,7 +37,7 @@ namespace Godo.Tests
         {
             if (m_shop != null && !m_shop.HasExited) m_shop.Kill();
             if (m_app != null && !m_app.HasExited) m_app.Kill();
-            m_db.ExecuteNonQuerySilent("DELETE FROM godo5_key WHERE code = 1");
+            m_db.ExecuteNonQuerySilent("DELETE FROM godo5_key WHERE code IN (1, 2)");
             m_db.ExecuteNonQuerySilent("UPDATE options SET optvalue = '0' WHERE optname = '현동자동수집강제종료'");
             m_db.CloseDB(true);
             try { Directory.Delete(m_dir, true); } catch (IOException) { }
@@ -80,7 +80,11 @@ namespace Godo.Tests
         public void QueuedStockIsPushedAndUnknownGoodsStaysQueued()
         {
             StartShop("");
-            m_db.ExecuteNonQuerySilent("INSERT INTO melsavia_collect_stock (g5_kcode, pcode, trans_state, data_created) VALUES (1, 100, 0, NOW()), (1, 103, 0, NOW()), (1, 104, 0, NOW())");
+            // goods without a stock row in the office is pushed as 0; a row of another mall (office 2, keys this shop refuses) is sent with its own keys
+            Exec("INSERT INTO godo5_key (code, name, partner_key, api_key, ocode, ccode, sync_type) VALUES (2, '다른몰', 'PARTNER-2', 'KEY-2', 2, NULL, 0)");
+            Exec("UPDATE godo5_prod SET g5_pmcode = '2000' WHERE pcode = " + P_PEAR_S);
+            m_db.ExecuteNonQuerySilent("INSERT INTO melsavia_collect_stock (g5_kcode, pcode, trans_state, data_created) VALUES (1, 100, 0, NOW()), (1, 103, 0, NOW()), (1, 104, 0, NOW()),"
+                + " (1, 102, 0, NOW()), (2, 100, 0, NOW())");
 
             Process app = StartCollector();
             WaitCycles(2, app);                                                 // the first cycle's stock push is done
@@ -88,7 +92,7 @@ namespace Godo.Tests
 
             Assert.Equal("50", ShopStock("1000"));
             Assert.Equal("5", ShopStock("3000"));
-            Assert.Equal(P_UNKNOWN + ":0", Scalar("SELECT GROUP_CONCAT(pcode, ':', trans_state) FROM melsavia_collect_stock"));
+            Assert.Equal("1:" + P_UNKNOWN + ":0|2:100:0", Scalar("SELECT GROUP_CONCAT(g5_kcode, ':', pcode, ':', trans_state ORDER BY g5_kcode SEPARATOR '|') FROM melsavia_collect_stock"));
             Assert.Contains("[9999]", Scalar("SELECT remarks FROM melsavia_stock_log WHERE pcode = " + P_UNKNOWN + " AND prog_type = 2 LIMIT 1"));
         }
 

@@ -9,6 +9,7 @@ namespace ZenroVia.Tests
     /// <summary>
     /// The built ZenroVia.exe started as MELSAVIA starts it (mono ZenroVia.exe 99 host user db), under the display of xvfb-run.
     /// </summary>
+    [Collection("database")]
     public class CollectorStartTests
     {
         private const int KEY_CODE = 9301;     // own godo5_key row; its ocode has no storehouse, so no shop call is made
