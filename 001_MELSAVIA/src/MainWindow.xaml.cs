@@ -437,7 +437,7 @@ namespace MELSAVIA
 
 				if (bChangeImgFile)
 				{
-					var myBitmapFrame = BitmapFrame.Create(new Uri(filePath), BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+					var myBitmapFrame = BitmapFrame.Create(new Uri(filePath), BitmapCreateOptions.DelayCreation, BitmapCacheOption.OnLoad);
 
 					dImgBrushWidth = GMod.ConvertToDouble(myBitmapFrame.PixelWidth.ToString());
 					dImgBrushHeight = GMod.ConvertToDouble(myBitmapFrame.PixelHeight.ToString());
@@ -1004,8 +1004,7 @@ namespace MELSAVIA
 					{
 						childWindow.Close();
 					}
-
-					if (childWindow.Tag == null || childWindow.Tag.ToString() != "MsgBackupWindow")
+					else if (childWindow.Tag.ToString() != "MsgBackupWindow")
 					{
 						childWindow.Close();
 					}
