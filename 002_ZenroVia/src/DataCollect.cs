@@ -584,7 +584,6 @@ namespace ZenroVia
             string sPartner_Key = m_DtTable_Api.Rows[0]["partner_key"].ToString();
             string sApi_Key = m_DtTable_Api.Rows[0]["api_key"].ToString();
             string sKey = m_DtTable_Api.Rows[0]["code"].ToString();
-            int iOcode = GMod.ConvertToInt(m_DtTable_Api.Rows[0]["ocode"]);
 
             if (sPartner_Key == "" || sApi_Key == "") return;
 
