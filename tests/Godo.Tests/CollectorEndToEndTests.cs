@@ -162,7 +162,7 @@ namespace Godo.Tests
         /// <summary>A copy of the collector's build output whose config points GodoApiUrl at the stand-in.</summary>
         private Process StartCollector()
         {
-            string bin = Path.Combine(Root, "002_ZenroVia", "bin", Config(), "net48");
+            string bin = Path.Combine(Root, "ZenroVia", "bin", Config(), "net48");
             string app = Path.Combine(m_dir, "app");
             foreach (string f in Directory.GetFiles(bin, "*", SearchOption.AllDirectories))
             {
