@@ -68,9 +68,9 @@ namespace ZenroVia
                 return false;
             int lastMidx = m_db.GetLastInsertID();
             _dtRow[KeyField] = lastMidx;
-            DateTime now2 = DateTime.Now;
-            _dtRow["data_created"] = now2;
-            _dtRow["data_updated"] = now2;
+            DateTime now = DateTime.Now;
+            _dtRow["data_created"] = now;
+            _dtRow["data_updated"] = now;
             _dtRow.AcceptChanges();
             return true;
         }
@@ -653,8 +653,8 @@ namespace ZenroVia
                 return;
 
             int inx = 0;
-            string curDateTime1 = string.Empty;
-            string curDateTime2 = string.Empty;
+            string curDate = string.Empty;
+            string curMonth = string.Empty;
             double[] dailyTot = new double[_sumFields.Length];
             double[] monthlyTot = new double[_sumFields.Length];
             double[] beginningTot = new double[_sumFields.Length];   //이월금액
@@ -676,14 +676,14 @@ namespace ZenroVia
                 dataRow = _dtTable.Rows[inx];
                 string date = dataRow[_dateField].ToString().Substring(0, 10);
                 string month = dataRow[_dateField].ToString().Substring(0, 7);
-                if (curDateTime2 == string.Empty)
+                if (curMonth == string.Empty)
                 {
-                    curDateTime1 = date;
-                    curDateTime2 = month;
+                    curDate = date;
+                    curMonth = month;
                 }
                 //마지막 행이 앞 행과 날짜가 다르면 먼저 앞 날짜의 합계를 넣고, 그 행을 마지막 행으로 한 번 더 봄
-                bool isLastRow = inx == _dtTable.Rows.Count - 1 && curDateTime1 == date;
-                if (curDateTime1 != date || isLastRow)
+                bool isLastRow = inx == _dtTable.Rows.Count - 1 && curDate == date;
+                if (curDate != date || isLastRow)
                 {
                     DataRow addRow;
                     //새로운 일간 합계 INSERT
@@ -717,9 +717,9 @@ namespace ZenroVia
 
                     Array.Clear(dailyTot, 0, dailyTot.Length);
 
-                    curDateTime1 = date;
+                    curDate = date;
                 }
-                if (curDateTime2 != month || isLastRow)
+                if (curMonth != month || isLastRow)
                 {
                     DataRow addRow;
                     //새로운 월간 합계 INSERT
@@ -761,7 +761,7 @@ namespace ZenroVia
 
                     Array.Clear(monthlyTot, 0, monthlyTot.Length);
 
-                    curDateTime2 = month;
+                    curMonth = month;
                 }
 
                 if (!isLastRow && inx == _dtTable.Rows.Count - 1)

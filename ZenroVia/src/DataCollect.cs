@@ -43,12 +43,12 @@ namespace ZenroVia
 
         private void MainDispose(string strMsg)
         {
-            _MainForm.Invoke(new DgMsgEvtSend(_MainForm.NotifylconDispose), new object[] { strMsg });
+            _MainForm.Invoke(new DgMsgEvtSend(_MainForm.NotifyIconDispose), new object[] { strMsg });
         }
 
         public void RepairMainStart()
         {
-            int ilogitime = 60;
+            int iRepairTime = 60;
 
             GVar.logGlobal.WriteLineConsole("실시간 고도몰 자료수집 시작");
             m_modCafe24 = ModCafe24.Instance;
@@ -81,9 +81,9 @@ namespace ZenroVia
                 TransStock_Godo();
 
                 //시간은 매번 체크
-                ilogitime = SetRepairTime();
+                iRepairTime = SetRepairTime();
 
-                for (int icnt = 0; icnt < ilogitime; icnt++)
+                for (int icnt = 0; icnt < iRepairTime; icnt++)
                 {
                     MsgRun("휴식중...");
 
@@ -684,7 +684,7 @@ namespace ZenroVia
 
         private void GetGodo5StockSync(System.Data.DataRow _nRow, string _sOrderStatus)
         {
-            bool bBeforeYn = false;
+            bool bSevenAfterYn = false;
             string sPgmID = string.Empty;
             string sSql = string.Empty;
             string sGodoCode = _nRow["code"].ToString();
@@ -727,7 +727,7 @@ namespace ZenroVia
             //오전 7시 이후 수집건은 익일자로 처리
             if (int.Parse(GVar.Db.ExecuteScalar("SELECT HOUR(NOW())>= 7 AS is_7am_after", true)) == 1)
             {
-                bBeforeYn = true;
+                bSevenAfterYn = true;
             }
 
             dtReturn = ModGodo5.GodoOrderSearchTotal(sPartner_Key, sApi_Key, sGetType, sDate_Start, sDate_End, sOrderCode, sOrderStatus, sGoodsNo,
@@ -753,7 +753,7 @@ namespace ZenroVia
                 if (OrderSyncClose())
                 {
                     MsgRun("고도몰 매출동기화 실시..");
-                    SaleTrans(dtReturn, _nRow, iStoreCd, _sOrderStatus, bBeforeYn);
+                    SaleTrans(dtReturn, _nRow, iStoreCd, _sOrderStatus, bSevenAfterYn);
                 }
 
 
@@ -795,7 +795,7 @@ namespace ZenroVia
 
         private void GetGodo5Refresh(System.Data.DataRow _nRow, string _sOrderStatus)
         {
-            bool bBeforeYn = false;
+            bool bSevenAfterYn = false;
             string sPgmID = string.Empty;
             string sSql = string.Empty;
             string sGodoCode = _nRow["code"].ToString();
@@ -838,7 +838,7 @@ namespace ZenroVia
             //오전 7시 이후 수집건은 익일자로 처리
             if (int.Parse(GVar.Db.ExecuteScalar("SELECT HOUR(NOW())>= 7 AS is_7am_after", true)) == 1)
             {
-                bBeforeYn = true;
+                bSevenAfterYn = true;
             }
 
             dtReturn = ModGodo5.GodoOrderSearchTotal(sPartner_Key, sApi_Key, sGetType, sDate_Start, sDate_End, sOrderCode, sOrderStatus, sGoodsNo,
@@ -864,7 +864,7 @@ namespace ZenroVia
                 if (OrderSyncClose())
                 {
                     MsgRun("고도몰 매출동기화 실시..");
-                    SaleTrans(dtReturn, _nRow, iStoreCd, _sOrderStatus, bBeforeYn);
+                    SaleTrans(dtReturn, _nRow, iStoreCd, _sOrderStatus, bSevenAfterYn);
                 }
 
 
@@ -944,7 +944,7 @@ namespace ZenroVia
             int iDateType = 1;
 
 
-            bool bValidYn = GetCreditYn();
+            bool bCreditYn = GetCreditYn();
 
             if (!TransValid(_dtTable, _nRow, _sOrderStatus))
             {
@@ -957,7 +957,7 @@ namespace ZenroVia
 
                 if (nSLRow["sale_midx"].ToString() == "" && nSLRow["ord_midx"].ToString() == "")
                 {
-                    if (Trans_Main(nSLRow, _nRow, _iScode, iDateType, _sOrderStatus, bValidYn))
+                    if (Trans_Main(nSLRow, _nRow, _iScode, iDateType, _sOrderStatus, bCreditYn))
                     {
                         iDataCnt = iDataCnt + 1;
                     }
@@ -971,7 +971,7 @@ namespace ZenroVia
             }
         }
 
-        private void SaleTrans(System.Data.DataTable _dtTable, System.Data.DataRow _nRow, int _iScode, string _sOrderStatus, bool _bNineAfterYn = false)
+        private void SaleTrans(System.Data.DataTable _dtTable, System.Data.DataRow _nRow, int _iScode, string _sOrderStatus, bool _bSevenAfterYn = false)
         {
             int icnt;
             double iDataCnt = 0;
@@ -989,7 +989,7 @@ namespace ZenroVia
 
                 if (nSLRow["sale_midx"].ToString() == "" && nSLRow["ord_midx"].ToString() == "")
                 {
-                    if (Trans_Main_Sale(nSLRow, _nRow, _iScode, iDateType, _sOrderStatus, _bNineAfterYn))
+                    if (Trans_Main_Sale(nSLRow, _nRow, _iScode, iDateType, _sOrderStatus, _bSevenAfterYn))
                     {
                         iDataCnt = iDataCnt + 1;
                     }
@@ -1093,31 +1093,31 @@ namespace ZenroVia
 
             sCcode_Link = _nRow["ccode"].ToString();
 
-            bool bMoootoYn = false;
+            bool bMootoYn = false;
 
             if (int.Parse(_nRow["code"].ToString()) == 2)
             {
                 if (_bCreditYn)
                 {
-                    bMoootoYn = true;
+                    bMootoYn = true;
                 }
             }
 
-            if (bMoootoYn)
+            if (bMootoYn)
             {
                 nRow_Cust = GetGodo5_Cust_Allalor(_nSLRow, false);
 
                 if (nRow_Cust == null)
                 {
-                    bMoootoYn = false;
+                    bMootoYn = false;
                 }
                 else
                 {
-                    bMoootoYn = true;
+                    bMootoYn = true;
                 }
             }
 
-            if (!bMoootoYn)
+            if (!bMootoYn)
             {
                 if (sCcode_Link == "")
                 {
@@ -1240,7 +1240,7 @@ namespace ZenroVia
             GVar.Db.ExecuteNonQuerySilent(sSql);
         }
 
-        private bool TransOrdMain(System.Data.DataRow _nSLRow, System.Data.DataRow _nKeynRow, int _scode, int _iDateType, System.Data.DataRow _nRow_Cust, string _sOrderStatus)
+        private bool TransOrdMain(System.Data.DataRow _nSLRow, System.Data.DataRow _nKeyRow, int _scode, int _iDateType, System.Data.DataRow _nRow_Cust, string _sOrderStatus)
         {
             bool bFindresult = false;
             string sAddProdName = string.Empty;
@@ -1253,7 +1253,7 @@ namespace ZenroVia
             int iDayType = 1;
             string sKeyNo = string.Empty;
 
-            sKeyNo = _nKeynRow["code"].ToString();
+            sKeyNo = _nKeyRow["code"].ToString();
 
             bool bBillAddProdYn = false;
             string sBillAddProdName = string.Empty;
@@ -1288,7 +1288,7 @@ namespace ZenroVia
             int iNewOrderNo = -1;
             System.DateTime destDate = System.Convert.ToDateTime(Program.G_Today);
 
-            if (!GetGodo5TableValid(_nSLRow, _nKeynRow, _nRow_Cust, out dtTable))
+            if (!GetGodo5TableValid(_nSLRow, _nKeyRow, _nRow_Cust, out dtTable))
             {
                 return false;
             }
@@ -1306,7 +1306,7 @@ namespace ZenroVia
             System.Data.DataTable dtTableSalesOrderMst = GVar.Db.GetEmptyDataTable(dbMst.TableName);
             nMaster = dbMst.GetNewRow(dtTableSalesOrderMst);
 
-            iNewOrderNo = ExportToOrdMaster(dbMst, nMaster, dtTable.Rows[0], destDate, _nRow_Cust["code"].ToString(), _nSLRow, _nKeynRow);
+            iNewOrderNo = ExportToOrdMaster(dbMst, nMaster, dtTable.Rows[0], destDate, _nRow_Cust["code"].ToString(), _nSLRow, _nKeyRow);
 
             if (iNewOrderNo == -1)
             {
@@ -1329,9 +1329,9 @@ namespace ZenroVia
                     iDcode++;
                     System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
 
-                    if (!ExportToOrdDetail(iDcode, dr, nDetail, nMaster, dbDet, _nRow_Cust, destDate, _nKeynRow))
+                    if (!ExportToOrdDetail(iDcode, dr, nDetail, nMaster, dbDet, _nRow_Cust, destDate, _nKeyRow))
                     {
-                        OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                        OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                         return false;
                     }
                 }
@@ -1340,7 +1340,7 @@ namespace ZenroVia
             double dGodoUseMileage = 0;
             double dGodoShipCharge = 0;
 
-            if (_nKeynRow["ccode"].ToString() == "")
+            if (_nKeyRow["ccode"].ToString() == "")
             {
                 dGodoUseMileage = GMod.ConvertToDouble(dtTable.Rows[0]["useMileage"].ToString());
                 if (dGodoUseMileage > 0)
@@ -1350,7 +1350,7 @@ namespace ZenroVia
 
                     if (!ExportToOrdDetail_Etc(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "사용마일리지", dGodoUseMileage * -1))
                     {
-                        OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                        OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                         return false;
                     }
                 }
@@ -1360,9 +1360,9 @@ namespace ZenroVia
                 {
                     iDcode++;
                     System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
-                    if (!ExportToOrdDetail_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "배송비", dGodoShipCharge, _nRow_Cust, destDate, _nKeynRow, false))
+                    if (!ExportToOrdDetail_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "배송비", dGodoShipCharge, _nRow_Cust, destDate, _nKeyRow, false))
                     {
-                        OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                        OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                         return false;
                     }
                 }
@@ -1374,9 +1374,9 @@ namespace ZenroVia
                 {
                     iDcode++;
                     System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
-                    if (!ExportToOrdDetail_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "배송비", dGodoShipCharge, _nRow_Cust, destDate, _nKeynRow, false))
+                    if (!ExportToOrdDetail_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "배송비", dGodoShipCharge, _nRow_Cust, destDate, _nKeyRow, false))
                     {
-                        OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                        OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                         return false;
                     }
                 }
@@ -1386,9 +1386,9 @@ namespace ZenroVia
             {
                 iDcode++;
                 System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
-                if (!ExportToOrdDetail_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, sBillAddProdName, 0, _nRow_Cust, destDate, _nKeynRow, true))
+                if (!ExportToOrdDetail_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, sBillAddProdName, 0, _nRow_Cust, destDate, _nKeyRow, true))
                 {
-                    OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                    OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                     return false;
                 }
             }
@@ -1397,9 +1397,9 @@ namespace ZenroVia
             {
                 iDcode++;
                 System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
-                if (!ExportToOrdDetail_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, sPromotionKey, 0, _nRow_Cust, destDate, _nKeynRow, true))
+                if (!ExportToOrdDetail_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, sPromotionKey, 0, _nRow_Cust, destDate, _nKeyRow, true))
                 {
-                    OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                    OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                     return false;
                 }
             }
@@ -1408,9 +1408,9 @@ namespace ZenroVia
             {
                 iDcode++;
                 System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
-                if (!ExportToOrdDetail_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, sAddProdName, 0, _nRow_Cust, destDate, _nKeynRow, true))
+                if (!ExportToOrdDetail_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, sAddProdName, 0, _nRow_Cust, destDate, _nKeyRow, true))
                 {
-                    OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                    OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                     return false;
                 }
 
@@ -1425,12 +1425,12 @@ namespace ZenroVia
                 SaveRecv_Allalor(iNewOrderNo, _nSLRow, destDate, _nRow_Cust);
             }
 
-            InsertGodoOrd(nMaster, _nSLRow, _nKeynRow);
+            InsertGodoOrd(nMaster, _nSLRow, _nKeyRow);
 
             //20240214 통합수집로직 추가
             if (CheckOrdCopyYn())
             {
-                OrderCopyT(iNewOrderNo, _nSLRow, _nKeynRow);
+                OrderCopyT(iNewOrderNo, _nSLRow, _nKeyRow);
             }
 
             return true;
@@ -1899,7 +1899,7 @@ namespace ZenroVia
             }
         }
 
-        private bool Trans_Main_Sale(System.Data.DataRow _nSLRow, System.Data.DataRow _nRow, int _scode, int _iDateType, string _sOrderStatus, bool _bNineAfterYn = false)
+        private bool Trans_Main_Sale(System.Data.DataRow _nSLRow, System.Data.DataRow _nRow, int _scode, int _iDateType, string _sOrderStatus, bool _bSevenAfterYn = false)
         {
             System.Data.DataRow nRow_Cust = null;
             string sCcode_Link = string.Empty;
@@ -1907,23 +1907,23 @@ namespace ZenroVia
 
             sCcode_Link = _nRow["ccode"].ToString();
 
-            bool bMoootoYn = false;
+            bool bMootoYn = false;
 
-            if (bMoootoYn)
+            if (bMootoYn)
             {
                 nRow_Cust = GetGodo5_Cust_Allalor(_nSLRow, false);
 
                 if (nRow_Cust == null)
                 {
-                    bMoootoYn = false;
+                    bMootoYn = false;
                 }
                 else
                 {
-                    bMoootoYn = true;
+                    bMootoYn = true;
                 }
             }
 
-            if (!bMoootoYn)
+            if (!bMootoYn)
             {
                 if (sCcode_Link == "")
                 {
@@ -1940,7 +1940,7 @@ namespace ZenroVia
                 return false;
             }
 
-            if (!TransSaleMain(_nSLRow, _nRow, _scode, _iDateType, nRow_Cust, _sOrderStatus, _bNineAfterYn))
+            if (!TransSaleMain(_nSLRow, _nRow, _scode, _iDateType, nRow_Cust, _sOrderStatus, _bSevenAfterYn))
             {
                 return false;
             }
@@ -1948,7 +1948,7 @@ namespace ZenroVia
             return true;
         }
 
-        private bool TransSaleMain(System.Data.DataRow _nSLRow, System.Data.DataRow _nKeynRow, int _scode, int _iDateType, System.Data.DataRow _nRow_Cust, string _sOrderStatus, bool _bNineAfterYn = false)
+        private bool TransSaleMain(System.Data.DataRow _nSLRow, System.Data.DataRow _nKeyRow, int _scode, int _iDateType, System.Data.DataRow _nRow_Cust, string _sOrderStatus, bool _bSevenAfterYn = false)
         {
             int iDcode = 0;
             int iLooper = 0;
@@ -1957,7 +1957,7 @@ namespace ZenroVia
             int iNewOrderNo = -1;
             System.DateTime destDate;
 
-            if (_bNineAfterYn == false)
+            if (_bSevenAfterYn == false)
             {
                 destDate = System.Convert.ToDateTime(Program.G_Today);
             }
@@ -1966,7 +1966,7 @@ namespace ZenroVia
                 destDate = System.Convert.ToDateTime(Program.G_Today).AddDays(1);
             }
 
-            if (!GetGodo5TableValid(_nSLRow, _nKeynRow, _nRow_Cust, out dtTable))
+            if (!GetGodo5TableValid(_nSLRow, _nKeyRow, _nRow_Cust, out dtTable))
             {
                 return false;
             }
@@ -1977,14 +1977,14 @@ namespace ZenroVia
 
             sSql = "SELECT a.midx";
             sSql += " FROM godo5_sale_m AS a";
-            sSql += " WHERE a.g5_kcode = " + _nKeynRow["code"].ToString();
+            sSql += " WHERE a.g5_kcode = " + _nKeyRow["code"].ToString();
             sSql += "   AND a.orderNo = '" + GMod.CnvSQLData(_nSLRow["orderNo"]?.ToString()) + "'";
 
             dtCheckNow = GVar.Db.GetDataTable(sSql, true);
 
             if (dtCheckNow != null && dtCheckNow.Rows.Count > 0)
             {
-                SaveLog(_nSLRow, _nKeynRow, 4);
+                SaveLog(_nSLRow, _nKeyRow, 4);
                 return false;
             }
 
@@ -1996,7 +1996,7 @@ namespace ZenroVia
             System.Data.DataTable dtTableSaleMst = GVar.Db.GetEmptyDataTable(dbMst.TableName);
             nMaster = dbMst.GetNewRow(dtTableSaleMst);
 
-            iNewOrderNo = ExportToSaleMaster(dbMst, nMaster, dtTable.Rows[0], destDate, _nRow_Cust["code"].ToString(), _nSLRow, _nKeynRow);
+            iNewOrderNo = ExportToSaleMaster(dbMst, nMaster, dtTable.Rows[0], destDate, _nRow_Cust["code"].ToString(), _nSLRow, _nKeyRow);
             if (iNewOrderNo == -1)
             {
                 return false;
@@ -2018,9 +2018,9 @@ namespace ZenroVia
                     iDcode++;
                     System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableSaleDet);
 
-                    if (!ExportToSaleDetail(iDcode, dr, nDetail, nMaster, dbDet, _nRow_Cust, destDate, _nKeynRow))
+                    if (!ExportToSaleDetail(iDcode, dr, nDetail, nMaster, dbDet, _nRow_Cust, destDate, _nKeyRow))
                     {
-                        SaleDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                        SaleDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                         return false;
                     }
                 }
@@ -2029,7 +2029,7 @@ namespace ZenroVia
             double dGodoUseMileage = 0;
             double dGodoShipCharge = 0;
 
-            if (_nKeynRow["ccode"].ToString() == "")
+            if (_nKeyRow["ccode"].ToString() == "")
             {
                 dGodoUseMileage = GMod.ConvertToDouble(dtTable.Rows[0]["useMileage"].ToString());
                 if (dGodoUseMileage > 0)
@@ -2038,7 +2038,7 @@ namespace ZenroVia
                     System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableSaleDet);
                     if (!ExportToSaleDetail_Etc(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, 1, "사용마일리지", dGodoUseMileage * -1, _nRow_Cust))
                     {
-                        SaleDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                        SaleDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                         return false;
                     }
                 }
@@ -2049,14 +2049,14 @@ namespace ZenroVia
                     System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableSaleDet);
                     if (!ExportToSaleDetail_Etc(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, 1, "배송비", dGodoShipCharge, _nRow_Cust))
                     {
-                        SaleDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                        SaleDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                         return false;
                     }
                 }
             }
 
-            SaveRecv(iNewOrderNo, _nSLRow, destDate, _nRow_Cust, _nKeynRow);
-            InsertGodoSale(nMaster, _nSLRow, _nKeynRow);
+            SaveRecv(iNewOrderNo, _nSLRow, destDate, _nRow_Cust, _nKeyRow);
+            InsertGodoSale(nMaster, _nSLRow, _nKeyRow);
 
             return true;
         }
@@ -3528,7 +3528,7 @@ namespace ZenroVia
             int iDateType = 1;
 
 
-            bool bValidYn = GetCreditYn();
+            bool bCreditYn = GetCreditYn();
 
             if (!TransValid_Cafe24(_dtTable, _nRow, _sOrderStatus))
             {
@@ -3541,7 +3541,7 @@ namespace ZenroVia
 
                 if (nSLRow["sale_midx"].ToString() == "" && nSLRow["ord_midx"].ToString() == "")
                 {
-                    if (Trans_Main_Cafe24(nSLRow, _nRow, _iScode, iDateType, _sOrderStatus, bValidYn))
+                    if (Trans_Main_Cafe24(nSLRow, _nRow, _iScode, iDateType, _sOrderStatus, bCreditYn))
                     {
                         iDataCnt = iDataCnt + 1;
                     }
@@ -3666,7 +3666,7 @@ namespace ZenroVia
             return true;
         }
 
-        private bool TransOrdMain_Cafe24(System.Data.DataRow _nSLRow, System.Data.DataRow _nKeynRow, int _scode, int _iDateType, System.Data.DataRow _nRow_Cust, string _sOrderStatus)
+        private bool TransOrdMain_Cafe24(System.Data.DataRow _nSLRow, System.Data.DataRow _nKeyRow, int _scode, int _iDateType, System.Data.DataRow _nRow_Cust, string _sOrderStatus)
         {
             bool bFindresult = false;
             string sAddProdName = string.Empty;
@@ -3679,7 +3679,7 @@ namespace ZenroVia
             int iDayType = 1;
             string sKeyNo = string.Empty;
 
-            sKeyNo = _nKeynRow["code"].ToString();
+            sKeyNo = _nKeyRow["code"].ToString();
 
             if (_nSLRow["order_id"].ToString() != "")
             {
@@ -3708,7 +3708,7 @@ namespace ZenroVia
             int iNewOrderNo = -1;
             System.DateTime destDate = System.Convert.ToDateTime(Program.G_Today);
 
-            if (!GetCafe24TableValid(_nSLRow, _nKeynRow, _nRow_Cust, out dtTable))
+            if (!GetCafe24TableValid(_nSLRow, _nKeyRow, _nRow_Cust, out dtTable))
             {
                 return false;
             }
@@ -3718,7 +3718,7 @@ namespace ZenroVia
             System.Data.DataTable dtTableSalesOrderMst = GVar.Db.GetEmptyDataTable(dbMst.TableName);
             nMaster = dbMst.GetNewRow(dtTableSalesOrderMst);
 
-            iNewOrderNo = ExportToOrdMaster_Cafe24(dbMst, nMaster, dtTable.Rows[0], destDate, _nRow_Cust["code"].ToString(), _nSLRow, _nKeynRow);
+            iNewOrderNo = ExportToOrdMaster_Cafe24(dbMst, nMaster, dtTable.Rows[0], destDate, _nRow_Cust["code"].ToString(), _nSLRow, _nKeyRow);
 
             if (iNewOrderNo == -1)
             {
@@ -3741,9 +3741,9 @@ namespace ZenroVia
                     iDcode++;
                     System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
 
-                    if (!ExportToOrdDetail_Cafe24(iDcode, dr, nDetail, nMaster, dbDet, _nRow_Cust, destDate, _nKeynRow))
+                    if (!ExportToOrdDetail_Cafe24(iDcode, dr, nDetail, nMaster, dbDet, _nRow_Cust, destDate, _nKeyRow))
                     {
-                        OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeynRow);
+                        OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeyRow);
                         return false;
                     }
                 }
@@ -3760,7 +3760,7 @@ namespace ZenroVia
 
                 if (!ExportToOrdDetail_Cafe24_Etc(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "할인모음", dCafe24UseMileage * -1, _nRow_Cust))
                 {
-                    OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeynRow);
+                    OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeyRow);
                     return false;
                 }
             }
@@ -3773,7 +3773,7 @@ namespace ZenroVia
 
                 if (!ExportToOrdDetail_Cafe24_Etc(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "예치금", dCafe24UseMileage * -1, _nRow_Cust))
                 {
-                    OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeynRow);
+                    OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeyRow);
                     return false;
                 }
             }
@@ -3786,7 +3786,7 @@ namespace ZenroVia
 
                 if (!ExportToOrdDetail_Cafe24_Etc(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "적립금", dCafe24UseMileage * -1, _nRow_Cust))
                 {
-                    OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeynRow);
+                    OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeyRow);
                     return false;
                 }
             }
@@ -3797,7 +3797,7 @@ namespace ZenroVia
                 System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
                 if (!ExportToOrdDetail_Cafe24_Etc(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "쿠폰할인", GMod.ConvertToDouble(dtTable.Rows[0]["coupon_discount_total"].ToString()) * -1, _nRow_Cust))
                 {
-                    OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeynRow);
+                    OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeyRow);
                     return false;
                 }
             }
@@ -3808,9 +3808,9 @@ namespace ZenroVia
             {
                 iDcode++;
                 System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
-                if (!ExportToOrdDetail_Cafe24_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "배송비", dCafe24ShipCharge, _nRow_Cust, destDate, _nKeynRow, false))
+                if (!ExportToOrdDetail_Cafe24_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, "배송비", dCafe24ShipCharge, _nRow_Cust, destDate, _nKeyRow, false))
                 {
-                    OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeynRow);
+                    OrdDelRollBack_Cafe24(_nSLRow, iNewOrderNo, _nKeyRow);
                     return false;
                 }
             }
@@ -3819,9 +3819,9 @@ namespace ZenroVia
             {
                 iDcode++;
                 System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
-                if (!ExportToOrdDetail_Cafe24_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, sPromotionKey, 0, _nRow_Cust, destDate, _nKeynRow, true))
+                if (!ExportToOrdDetail_Cafe24_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, sPromotionKey, 0, _nRow_Cust, destDate, _nKeyRow, true))
                 {
-                    OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                    OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                     return false;
                 }
             }
@@ -3830,9 +3830,9 @@ namespace ZenroVia
             {
                 iDcode++;
                 System.Data.DataRow nDetail = dbDet.GetNewRow(dtTableOrderDet);
-                if (!ExportToOrdDetail_Cafe24_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, sAddProdName, 0, _nRow_Cust, destDate, _nKeynRow, true))
+                if (!ExportToOrdDetail_Cafe24_Etc_Allalor(iDcode, dtTable.Rows[0], nDetail, nMaster, dbDet, sAddProdName, 0, _nRow_Cust, destDate, _nKeyRow, true))
                 {
-                    OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeynRow);
+                    OrdDelRollBack(_nSLRow, iNewOrderNo, _nKeyRow);
                     return false;
                 }
 
@@ -3842,11 +3842,11 @@ namespace ZenroVia
                 }
             }
 
-            InsertCafe24Ord(nMaster, _nSLRow, _nKeynRow);
+            InsertCafe24Ord(nMaster, _nSLRow, _nKeyRow);
 
             if (CheckOrdCopyYn())
             {
-                OrderCopyT_Cafe24(iNewOrderNo, _nSLRow, _nKeynRow);
+                OrderCopyT_Cafe24(iNewOrderNo, _nSLRow, _nKeyRow);
             }
 
             return true;

@@ -86,7 +86,7 @@ namespace ZenroVia
             lstMsg.Items.Insert(0, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + strMsg);
         }
 
-        public void NotifylconDispose(string strMsg)
+        public void NotifyIconDispose(string strMsg)
         {
             notifyIcon.Visible = false;
             notifyIcon.Dispose();

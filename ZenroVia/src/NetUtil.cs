@@ -53,35 +53,35 @@ namespace ZenroVia
         {
             string skeyValue = string.Format(";{0}=", skey);
 
-            int jajuminio1_1 = resultAllText.IndexOf(skeyValue);
+            int iStart = resultAllText.IndexOf(skeyValue);
 
-            if (jajuminio1_1 == -1)
+            if (iStart == -1)
             {
                 return string.Empty;
             }
 
-            jajuminio1_1 += skey.Length + 2;
+            iStart += skey.Length + 2;
 
-            if (jajuminio1_1 >= resultAllText.Length)
+            if (iStart >= resultAllText.Length)
             {
                 return string.Empty;
             }
 
             // ';'를 찾는다
-            int jajuminio2 = resultAllText.IndexOf(";", jajuminio1_1);
+            int iEnd = resultAllText.IndexOf(";", iStart);
 
             // 못찾았으면 맨끝으로~
-            if (jajuminio2 == -1)
+            if (iEnd == -1)
             {
-                jajuminio2 = resultAllText.Length;
+                iEnd = resultAllText.Length;
             }
 
             // 시작과 끝이 같으면 값이 없는 거니까.... 없는 거다~
-            if (jajuminio1_1 == jajuminio2)
+            if (iStart == iEnd)
             {
                 return string.Empty;
             }
-            return resultAllText.Substring(jajuminio1_1, jajuminio2 - jajuminio1_1);
+            return resultAllText.Substring(iStart, iEnd - iStart);
         }
     }
 }

@@ -874,13 +874,13 @@ namespace ZenroVia
 
             int iOcode_new = (int)_dtRowMst["ocode"];
             double dQty_new = (double)_dtRow["qty"];
-            double dQtyUnit = dQty_new - dQty;
+            double dQtyDiff = dQty_new - dQty;
             double dTotVat_new = (double)_dtRow["vat"];
 
             bool parentSetYn = false, childSetYn = false;
             SaleType slipType = (SaleType)Convert.ToSByte(_dtRow["slip_type"]);
-            double dTotAmt_new = (double)_dtRow["tot_amt"] - dTotAmt;
-            CustomersTable.UpdateCurrentBalance(m_db, iCcode, dTotAmt_new, m_bizMode, 0);
+            double dTotAmtDiff = (double)_dtRow["tot_amt"] - dTotAmt;
+            CustomersTable.UpdateCurrentBalance(m_db, iCcode, dTotAmtDiff, m_bizMode, 0);
             
             int iPointType = 0;
             double dSavepoint = 0, dCurPoint = 0;      // 세부 적립금, 전체 적립금
@@ -891,7 +891,7 @@ namespace ZenroVia
             {
                 // 포인트 반올림
                 dSavepoint = (double)_dtRow["tot_amt"] * GetProdtPointRate(GVar.Db, iPcode_new, iOcode_new);
-                dCurPoint = Math.Round(dTotAmt_new * GetProdtPointRate(GVar.Db, iPcode_new, iOcode_new));
+                dCurPoint = Math.Round(dTotAmtDiff * GetProdtPointRate(GVar.Db, iPcode_new, iOcode_new));
                 _dtRow["savepoint"] = Math.Round(dSavepoint);
                 _dtRow.AcceptChanges();
                 UpdateRowPoint(_dtRowMst, _dtRow);
@@ -925,11 +925,11 @@ namespace ZenroVia
                         {
                             if ((int)m_bizMode == 0)
                             {
-                                StockCurrentTable.UpdateQty(m_db, iPcode_new, dQtyUnit, iScode, iOcode_new, false, false, iRcode_old, iRccode_old);
+                                StockCurrentTable.UpdateQty(m_db, iPcode_new, dQtyDiff, iScode, iOcode_new, false, false, iRcode_old, iRccode_old);
                             }
                             else
                             {
-                                StockCurrentTable.UpdateQty(m_db, iPcode_new, dQtyUnit * -1, iScode_new, iOcode_new, false, false, iRcode_new, iRccode_new);
+                                StockCurrentTable.UpdateQty(m_db, iPcode_new, dQtyDiff * -1, iScode_new, iOcode_new, false, false, iRcode_new, iRccode_new);
                             }
                         }
                         else
@@ -951,11 +951,11 @@ namespace ZenroVia
                         
                         if ((int)m_bizMode == 0)
                         {
-                            StockCurrentTable.UpdateQty(m_db, iPcode_new, dQtyUnit, iScode, iOcode_new, false, false);
+                            StockCurrentTable.UpdateQty(m_db, iPcode_new, dQtyDiff, iScode, iOcode_new, false, false);
                         }
                         else
                         {
-                            StockCurrentTable.UpdateQty(m_db, iPcode_new, dQtyUnit * -1, iScode, iOcode_new, false, false);
+                            StockCurrentTable.UpdateQty(m_db, iPcode_new, dQtyDiff * -1, iScode, iOcode_new, false, false);
                         }
                     }
                 }
@@ -1168,7 +1168,7 @@ namespace ZenroVia
             // 상품, 부가세 합계나 매출액 합계가 다를 때만 재계산하도록 함.
             if (!_dtRowMst.Table.Columns.Contains("acnt_stat") || (Convert.ToSByte(_dtRowMst["acnt_stat"]) == 2))
             {
-                if ((iPcode != iPcode_new) || !dTotVat.Equals(dTotVat_new) || dTotAmt_new != 0)
+                if ((iPcode != iPcode_new) || !dTotVat.Equals(dTotVat_new) || dTotAmtDiff != 0)
                 {
                     SaleMstTable mstTableObj = new SaleMstTable(m_db, m_bizMode);
                     mstTableObj.UpdateAccountbook(mastCode);
@@ -1226,8 +1226,8 @@ namespace ZenroVia
             // 신규번호 채번
             if (_toSeq <= 0)
             {
-                string waitQry = string.Format("{0} = {1}", KeyField, toMidx);
-                _toSeq = m_db.GetNextSeq(TableName, KeyField2, waitQry, -1);
+                string strWhere = string.Format("{0} = {1}", KeyField, toMidx);
+                _toSeq = m_db.GetNextSeq(TableName, KeyField2, strWhere, -1);
                 bNewYn = true;
             }
 
@@ -2578,18 +2578,18 @@ namespace ZenroVia
         /// <param name="_ocode">입/출고처코드</param> 
         public double GetProdtPointRate(Database _db, int _pcode, int _ocode)
         {
-            double dRetDobule = 0;
+            double dRetDouble = 0;
             string qry = string.Format("SELECT pointrate FROM product_d WHERE pcode = {0} and  ocode = {1}", _pcode, _ocode);
 
             DataTable dt = _db.GetDataTable(qry);
             if (dt == null || dt.Rows.Count == 0)
-                return dRetDobule;
+                return dRetDouble;
 
 
-            dRetDobule = double.Parse((string.IsNullOrEmpty(dt.Rows[0]["pointrate"].ToString())) ? "0" : dt.Rows[0]["pointrate"].ToString()) / 100;
+            dRetDouble = double.Parse((string.IsNullOrEmpty(dt.Rows[0]["pointrate"].ToString())) ? "0" : dt.Rows[0]["pointrate"].ToString()) / 100;
 
 
-            return dRetDobule;
+            return dRetDouble;
         }
 
         public int GetSetYn(int _pcode, Database _db = null)

@@ -299,15 +299,15 @@ namespace ZenroVia
 			else
 			{
 				// 지불수금 dealidx 초기화
-				StringBuilder sbWhere = new StringBuilder();
-				sbWhere.AppendFormat("UPDATE {0} SET", TABLE_PAY_NAME);
-				sbWhere.Append(" dealidx = null");
-				sbWhere.Append(", dealidx2 = 0");
-				sbWhere.Append(", data_updated = data_updated");
-				sbWhere.AppendFormat(" WHERE dealidx = {0}", _midx);
-				sbWhere.AppendFormat(" AND ccode = {0}", _oldCcode);
+				StringBuilder sbSql = new StringBuilder();
+				sbSql.AppendFormat("UPDATE {0} SET", TABLE_PAY_NAME);
+				sbSql.Append(" dealidx = null");
+				sbSql.Append(", dealidx2 = 0");
+				sbSql.Append(", data_updated = data_updated");
+				sbSql.AppendFormat(" WHERE dealidx = {0}", _midx);
+				sbSql.AppendFormat(" AND ccode = {0}", _oldCcode);
 
-				GVar.Db.ExecuteNonQuery(sbWhere.ToString());
+				GVar.Db.ExecuteNonQuery(sbSql.ToString());
 			}
 
 			return true;

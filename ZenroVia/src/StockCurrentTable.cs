@@ -213,7 +213,7 @@ namespace ZenroVia
             string sApiKey = string.Empty;
             string sGodoKey = string.Empty;
             DataTable dtKey = null;
-            double sgv_stock_qty = 0.0;
+            double dStockQty = 0.0;
 
             //대상 고도몰 가져오기
             sQuery = "SELECT a.code, a.name, a.partner_key, a.api_key FROM godo5_key AS a";
@@ -227,7 +227,7 @@ namespace ZenroVia
             {
                 double? allalorQty = GetAllalorKeepStock(_iPcode, _OCode);
                 if (allalorQty != null)
-                    sgv_stock_qty = double.Parse(allalorQty.ToString());
+                    dStockQty = double.Parse(allalorQty.ToString());
 
 
                 for (int i = 0; i < dtKey.Rows.Count; i++)
@@ -247,7 +247,7 @@ namespace ZenroVia
                         continue;
                     }
                     string strMsg = "";
-                    if (!ModGodo5.GodoProdUpdate(_db, sGodoKey, sPartnerKey, sApiKey, _iPcode.ToString(), sgv_stock_qty, out strMsg, false))
+                    if (!ModGodo5.GodoProdUpdate(_db, sGodoKey, sPartnerKey, sApiKey, _iPcode.ToString(), dStockQty, out strMsg, false))
                     {
                         result = false;
                         continue;
@@ -263,7 +263,7 @@ namespace ZenroVia
             string sQuery = string.Empty;
             string sShopNo = string.Empty;
             DataTable dtKey = null;
-            double sgv_stock_qty = 0.0;
+            double dStockQty = 0.0;
 
             //대상 카페24 키 가져오기
             sQuery = "SELECT a.code, a.shop_no, a.name FROM cafe24_key AS a";
@@ -277,7 +277,7 @@ namespace ZenroVia
             {
                 double? allalorQty = GetAllalorKeepStock(_iPcode, _OCode);
                 if (allalorQty != null)
-                    sgv_stock_qty = double.Parse(allalorQty.ToString());
+                    dStockQty = double.Parse(allalorQty.ToString());
 
 
                 for (int i = 0; i < dtKey.Rows.Count; i++)
@@ -294,7 +294,7 @@ namespace ZenroVia
                         continue;
                     }
 
-                    if (!ModCafe24.Instance.Cafe24ProdUpdate(_db, sShopNo, _iPcode.ToString(), sgv_stock_qty, false))
+                    if (!ModCafe24.Instance.Cafe24ProdUpdate(_db, sShopNo, _iPcode.ToString(), dStockQty, false))
                     {
                         result = false;
                         continue;
