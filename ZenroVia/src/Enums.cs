@@ -8,8 +8,6 @@ namespace ZenroVia
         BUY = 0,
         SALE = 1,
         BOTH = 2,
-        Buy = BUY,
-        Both = BOTH,
     }
 
     /// <summary>

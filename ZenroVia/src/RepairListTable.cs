@@ -176,7 +176,7 @@ namespace ZenroVia
             strQuery = "";
             strQuery = strQuery + "SELECT a.bef_date ";
 
-            if(_biz_mode == BizMode.Buy)
+            if(_biz_mode == BizMode.BUY)
             {
                 strQuery = strQuery + " ,a.cur_arrear as cur_baln, a.bef_arrear as  bef_baln";
             }
@@ -267,7 +267,7 @@ namespace ZenroVia
                 sBeginDate = "0000-00-00";
             }
 
-            if (_biz_mode == BizMode.Buy)
+            if (_biz_mode == BizMode.BUY)
             {
                 sBuyKey = "buy_m";
                 sBuyDetail = "buy_d";
@@ -292,7 +292,7 @@ namespace ZenroVia
 
             sQuery = sQuery + " INNER JOIN customer_begin_balance AS b ON (c.code = b.ccode AND b.yyyymm = " + sBeginMonth.Replace("-", "") + ")";
 
-            sQuery = sQuery + " WHERE (c.biztype = " + ((int)BizMode.Both).ToString() + " OR c.biztype = " + ((int)_biz_mode).ToString() + ")";
+            sQuery = sQuery + " WHERE (c.biztype = " + ((int)BizMode.BOTH).ToString() + " OR c.biztype = " + ((int)_biz_mode).ToString() + ")";
             sQuery = sQuery + " AND c.code = " + _iCust.ToString();
 
             sQuery = sQuery + " ORDER BY c.code";
@@ -391,7 +391,7 @@ namespace ZenroVia
                 sBeginDate = "0000-00-00";
             }
 
-            if (_biz_mode == BizMode.Buy)
+            if (_biz_mode == BizMode.BUY)
             {
                 sBuyKey = "buy_m";
                 sBuyDetail = "buy_d";
@@ -416,7 +416,7 @@ namespace ZenroVia
 
             sQuery = sQuery + " INNER JOIN customer_begin_balance AS b ON (c.code = b.ccode AND b.yyyymm = " + sBeginMonth.Replace("-", "") + ")";
 
-            sQuery = sQuery + " WHERE (c.biztype = " + ((int)BizMode.Both).ToString() + " OR c.biztype = " + ((int)_biz_mode).ToString() + ")";
+            sQuery = sQuery + " WHERE (c.biztype = " + ((int)BizMode.BOTH).ToString() + " OR c.biztype = " + ((int)_biz_mode).ToString() + ")";
             sQuery = sQuery + " AND c.ocode = " + _iOffice.ToString();
 
             sQuery = sQuery + " ORDER BY c.code";
