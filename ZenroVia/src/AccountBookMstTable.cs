@@ -391,7 +391,7 @@ namespace ZenroVia
             sbyte balanceSide;
             strSql = string.Format("SELECT balance_side FROM accounts WHERE code = '{0}'", EscapeSqlString(_accountCode));
             balanceSide = Convert.ToSByte(_db.ExecuteScalar(strSql, false));
-            if (balanceSide == 0)
+            if (balanceSide == (sbyte)AccountDrCrType.Debit)
                 dBalance = _debit - _credit;
             else
                 dBalance = _credit - _debit;

@@ -49,9 +49,9 @@ namespace ZenroVia
             m_bizMode = _bizMode;
 
             TABLE_NAME = TABLE_NAMES[(int)m_bizMode];
-            MST_TABLE_NAME = ((int)m_bizMode == 0) ? "buy_m" : "sale_m";
-            LOG_TABLE_NAME = ((int)m_bizMode == 0) ? "buy_log" : "sale_log";
-            PSET_TABLE_NAME = ((int)m_bizMode == 0) ? "buy_d_set" : "sale_d_set";
+            MST_TABLE_NAME = (m_bizMode == BizMode.BUY) ? "buy_m" : "sale_m";
+            LOG_TABLE_NAME = (m_bizMode == BizMode.BUY) ? "buy_log" : "sale_log";
+            PSET_TABLE_NAME = (m_bizMode == BizMode.BUY) ? "buy_d_set" : "sale_d_set";
             IsSkipLog = false;
         }
 
@@ -326,7 +326,7 @@ namespace ZenroVia
             {
                 bool stockAlertOff = false;
 
-                if ((int)m_bizMode == 0)
+                if (m_bizMode == BizMode.BUY)
                     StockCurrentTable.UpdateQty(m_db, iPcode, dQty, iScode, iOcode, stockAlertOff, _bAfterYn, iRcode, iRccode);
                 else
                     StockCurrentTable.UpdateQty(m_db, iPcode, dQty * -1, iScode, iOcode, stockAlertOff, _bAfterYn, iRcode, iRccode);
@@ -335,7 +335,7 @@ namespace ZenroVia
             if (!bTableInsert)
             {
                 // 미마감 자료는 이 함수를 통해서 매출원장 생성할 수 없다.
-                if (!mstRow.Table.Columns.Contains("acnt_stat") || ((Convert.ToSByte(mstRow["acnt_stat"]) == 2)))
+                if (!mstRow.Table.Columns.Contains("acnt_stat") || ((Convert.ToSByte(mstRow["acnt_stat"]) == (sbyte)AccountbookSATE.DATA_SAVED)))
                 {
                     SaleMstTable mstTableObj = new SaleMstTable(m_db, m_bizMode);
                     mstTableObj.UpdateAccountbook((int)dtrow["midx"]);
@@ -346,7 +346,7 @@ namespace ZenroVia
 
             if (Program.G_AddonExpriation)
             {
-                if ((int)m_bizMode == 0)
+                if (m_bizMode == BizMode.BUY)
                 {
                     if (dtrow["expriation_date"].ToString() != string.Empty)
                     {
@@ -649,7 +649,7 @@ namespace ZenroVia
                 cPcode = (int)_dtRow["child_pcode"];
                 dTempAmt = (double)_dtRow["child_qty"] * _parentQty;
 
-                if ((int)m_bizMode == 0)
+                if (m_bizMode == BizMode.BUY)
                     qry = string.Format("INSERT INTO {0} (midx, seq, pcode, qty, unitqty, cost_amt, data_created) VALUES (", PSET_TABLE_NAME);
                 else
                     qry = string.Format("INSERT INTO {0} (midx, seq, pcode, qty, unitqty, data_created) VALUES (", PSET_TABLE_NAME);
@@ -659,7 +659,7 @@ namespace ZenroVia
                 _db.InsertAppendN(sb, cPcode);
                 _db.InsertAppendN(sb, dTempAmt);
                 _db.InsertAppendN(sb, _dtRow["child_qty"]);
-                if ((int)m_bizMode == 0)
+                if (m_bizMode == BizMode.BUY)
                     _db.InsertAppendN(sb, _totAmount);
                 _db.InsertAppendN(sb, "NOW()");
                 sb.Append(")");
@@ -671,7 +671,7 @@ namespace ZenroVia
 
                 if (_slipType != SaleType.Discard)
                 {
-                    if ((int)m_bizMode == 0)
+                    if (m_bizMode == BizMode.BUY)
                     {
                         StockCurrentTable.UpdateQty(_db, cPcode, dTempAmt, _scode, _ocode, _isStockAlertOff, false, _rcode, _rccode);
                     }
@@ -820,7 +820,7 @@ namespace ZenroVia
                 {
                     m_db.UpdateAppendA(sb, "expriation_date", null);
 
-                    if ((int)m_bizMode == 0)
+                    if (m_bizMode == BizMode.BUY)
                     {
                         m_db.UpdateAppendN(sb, "expriation_midx", null);
                     }
@@ -923,7 +923,7 @@ namespace ZenroVia
                     {
                         if (iRcode_old == iRcode_new && iRccode_old == iRccode_new)
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode_new, dQtyDiff, iScode, iOcode_new, false, false, iRcode_old, iRccode_old);
                             }
@@ -934,7 +934,7 @@ namespace ZenroVia
                         }
                         else
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode, dQty * -1, iScode, iOcode_new, false, false, iRcode_old, iRccode_old);
                                 StockCurrentTable.UpdateQty(m_db, iPcode_new, dQty_new, iScode_new, iOcode_new, false, false, iRcode_new, iRccode_new);
@@ -949,7 +949,7 @@ namespace ZenroVia
                     else
                     {
                         
-                        if ((int)m_bizMode == 0)
+                        if (m_bizMode == BizMode.BUY)
                         {
                             StockCurrentTable.UpdateQty(m_db, iPcode_new, dQtyDiff, iScode, iOcode_new, false, false);
                         }
@@ -964,7 +964,7 @@ namespace ZenroVia
                 {
                     if (Program.G_AddonWms)
                     {
-                        if ((int)m_bizMode == 0)
+                        if (m_bizMode == BizMode.BUY)
                         {
                             StockCurrentTable.UpdateQty(m_db, iPcode_new, dQty_new, iScode_new, iOcode_new, false, false, iRcode_new, iRccode_new);
                         }
@@ -975,7 +975,7 @@ namespace ZenroVia
                     }
                     else
                     {
-                        if ((int)m_bizMode == 0)
+                        if (m_bizMode == BizMode.BUY)
                         {
                             StockCurrentTable.UpdateQty(m_db, iPcode_new, dQty_new, iScode_new, iOcode_new, false, false);
                         }
@@ -990,7 +990,7 @@ namespace ZenroVia
                 {
                     if (Program.G_AddonWms)
                     {
-                        if ((int)m_bizMode == 0)
+                        if (m_bizMode == BizMode.BUY)
                         {
                             StockCurrentTable.UpdateQty(m_db, iPcode, dQty * -1, iScode, iOcode_new, false, false, iRcode_old, iRccode_old);
                         }
@@ -1001,7 +1001,7 @@ namespace ZenroVia
                     }
                     else
                     {
-                        if ((int)m_bizMode == 0)
+                        if (m_bizMode == BizMode.BUY)
                         {
                             StockCurrentTable.UpdateQty(m_db, iPcode, dQty * -1, iScode, iOcode_new);
                         }
@@ -1027,7 +1027,7 @@ namespace ZenroVia
                     {
                         if (Program.G_AddonWms)
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode, dQty * -1, iScode, iOcode_new, false, false, iRcode_old, iRccode_old);
                                 StockCurrentTable.UpdateQty(m_db, iPcode_new, dQty_new, iScode_new, iOcode_new, false, false, iRcode_new, iRccode_new);
@@ -1040,7 +1040,7 @@ namespace ZenroVia
                         }
                         else
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode, dQty * -1, iScode, iOcode_new);
                                 StockCurrentTable.UpdateQty(m_db, iPcode_new, dQty_new, iScode_new, iOcode_new);
@@ -1056,7 +1056,7 @@ namespace ZenroVia
                     {
                         if (Program.G_AddonWms)
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode_new, dQty_new, iScode_new, iOcode_new, false, false, iRcode_new, iRccode_new);
                             }
@@ -1067,7 +1067,7 @@ namespace ZenroVia
                         }
                         else
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode_new, dQty_new, iScode_new, iOcode_new);
                             }
@@ -1081,7 +1081,7 @@ namespace ZenroVia
                     {
                         if (Program.G_AddonWms)
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode, dQty * -1, iScode, iOcode_new, false, false, iRcode_old, iRccode_old);
                             }
@@ -1092,7 +1092,7 @@ namespace ZenroVia
                         }
                         else
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode, dQty * -1, iScode, iOcode_new);
                             }
@@ -1119,7 +1119,7 @@ namespace ZenroVia
                     {
                         if (slipTypeOld != SaleType.Discard)
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode, dQty * -1, iScode, iOcode_new, false, false, iRcode_old, iRccode_old);
                             }
@@ -1140,7 +1140,7 @@ namespace ZenroVia
                     {
                         if (Program.G_AddonWms)
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode_new, dQty_new, iScode_new, iOcode_new, false, false, iRcode_new, iRccode_new);
                             }
@@ -1151,7 +1151,7 @@ namespace ZenroVia
                         }
                         else
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, iPcode_new, dQty_new, iScode_new, iOcode_new);
                             }
@@ -1166,7 +1166,7 @@ namespace ZenroVia
 
             // 매출원장 갱신 - 미마감 자료는 이 함수를 통해서 매출원장 갱신할 수 없다.
             // 상품, 부가세 합계나 매출액 합계가 다를 때만 재계산하도록 함.
-            if (!_dtRowMst.Table.Columns.Contains("acnt_stat") || (Convert.ToSByte(_dtRowMst["acnt_stat"]) == 2))
+            if (!_dtRowMst.Table.Columns.Contains("acnt_stat") || (Convert.ToSByte(_dtRowMst["acnt_stat"]) == (sbyte)AccountbookSATE.DATA_SAVED))
             {
                 if ((iPcode != iPcode_new) || !dTotVat.Equals(dTotVat_new) || dTotAmtDiff != 0)
                 {
@@ -1179,7 +1179,7 @@ namespace ZenroVia
 
             if (Program.G_AddonExpriation)
             {
-                if ((int)m_bizMode == 0)
+                if (m_bizMode == BizMode.BUY)
                 {
                     DataRow dtrowExist = null;
 
@@ -1386,7 +1386,7 @@ namespace ZenroVia
                 {
                     qry = string.Format("UPDATE {0} SET ", PSET_TABLE_NAME);
                     m_db.UpdateAppendN(sb, "qty", dTempAmt_new);
-                    if ((int)m_bizMode == 0)
+                    if (m_bizMode == BizMode.BUY)
                     {
                         m_db.UpdateAppendN(sb, "cost_amt", _totAmount);
                     }
@@ -1399,7 +1399,7 @@ namespace ZenroVia
                 }
                 else
                 {
-                    if ((int)m_bizMode == 0 && (double)_dtRow["cost_amt"] != _totAmount)
+                    if (m_bizMode == BizMode.BUY && (double)_dtRow["cost_amt"] != _totAmount)
                     {
                         qry = string.Format("UPDATE {0} SET ", PSET_TABLE_NAME);
                         m_db.UpdateAppendN(sb, "cost_amt", _totAmount);
@@ -1423,7 +1423,7 @@ namespace ZenroVia
                             {
                                 if (_rccode_old == _rccode_new)
                                 {
-                                    if ((int)m_bizMode == 0)
+                                    if (m_bizMode == BizMode.BUY)
                                     {
                                         StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt, _scode_old, _ocode, false, false, _rcode_old, _rccode_old);
                                     }
@@ -1434,7 +1434,7 @@ namespace ZenroVia
                                 }
                                 else
                                 {
-                                    if ((int)m_bizMode == 0)
+                                    if (m_bizMode == BizMode.BUY)
                                     {
                                         StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_old * -1, _scode_old, _ocode, false, false, _rcode_old, _rccode_old);
                                         StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_new, _scode_new, _ocode, false, false, _rcode_new, _rccode_new);
@@ -1448,7 +1448,7 @@ namespace ZenroVia
                             }
                             else
                             {
-                                if ((int)m_bizMode == 0)
+                                if (m_bizMode == BizMode.BUY)
                                 {
                                     StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_old * -1, _scode_old, _ocode, false, false, _rcode_old, _rccode_old);
                                     StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_new, _scode_new, _ocode, false, false, _rcode_new, _rccode_new);
@@ -1462,7 +1462,7 @@ namespace ZenroVia
                         }
                         else
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                                 StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt, _scode_old, _ocode);
                             else
                                 StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt * -1, _scode_old, _ocode);
@@ -1472,7 +1472,7 @@ namespace ZenroVia
                     {
                         if (Program.G_AddonWms)
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_old * -1, _scode_old, _ocode, false, false, _rcode_old, _rccode_old);
                                 StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_new, _scode_new, _ocode, false, false, _rcode_new, _rccode_new);
@@ -1485,7 +1485,7 @@ namespace ZenroVia
                         }
                         else
                         {
-                            if ((int)m_bizMode == 0)
+                            if (m_bizMode == BizMode.BUY)
                             {
                                 StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_old * -1, _scode_old, _ocode);
                                 StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_new, _scode_new, _ocode);
@@ -1502,7 +1502,7 @@ namespace ZenroVia
                 {
                     if (Program.G_AddonWms)
                     {
-                        if ((int)m_bizMode == 0)
+                        if (m_bizMode == BizMode.BUY)
                         {
                             StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_new, _scode_new, _ocode, false, false, _rcode_new, _rccode_new);
                         }
@@ -1513,7 +1513,7 @@ namespace ZenroVia
                     }
                     else
                     {
-                        if ((int)m_bizMode == 0)
+                        if (m_bizMode == BizMode.BUY)
                             StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_new, _scode_new, _ocode);
                         else
                             StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_new * -1, _scode_new, _ocode);
@@ -1523,7 +1523,7 @@ namespace ZenroVia
                 {
                     if (Program.G_AddonWms)
                     {
-                        if ((int)m_bizMode == 0)
+                        if (m_bizMode == BizMode.BUY)
                         {
                             StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_old * -1, _scode_old, _ocode, false, false, _rcode_old, _rccode_old);
                         }
@@ -1534,7 +1534,7 @@ namespace ZenroVia
                     }
                     else
                     {
-                        if ((int)m_bizMode == 0)
+                        if (m_bizMode == BizMode.BUY)
                         {
                             StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt_old * -1, _scode_old, _ocode);
                         }
@@ -1609,7 +1609,7 @@ namespace ZenroVia
             }
             if (Program.G_AddonExpriation)
             {
-                if ((int)m_bizMode == 0)
+                if (m_bizMode == BizMode.BUY)
                 {
                     sb.Append(", d.expriation_midx");
                 }
@@ -1655,7 +1655,7 @@ namespace ZenroVia
                 _slipStatus = Convert.ToSByte(dr["acnt_stat"]);
                 if (Program.G_AddonExpriation)
                 {
-                    if ((int)m_bizMode == 0)
+                    if (m_bizMode == BizMode.BUY)
                     {
                         _expMidx = dr["expriation_midx"].ToString();
                     }
@@ -1693,7 +1693,7 @@ namespace ZenroVia
             {
                 if (_slipType != SaleType.Discard)
                 {
-                    if ((int)m_bizMode == 0)
+                    if (m_bizMode == BizMode.BUY)
                     {
                         StockCurrentTable.UpdateQty(m_db, _pcode, _qty * -1, _scode, _ocode, false, false, _rcode, _rccode);
                     }
@@ -1705,7 +1705,7 @@ namespace ZenroVia
             }
 
             // 미마감 자료는 이 함수를 통해서 매출원장 갱신할 수 없다.
-            if (_slipStatus == 2)
+            if (_slipStatus == (sbyte)AccountbookSATE.DATA_SAVED)
             {
                 SaleMstTable mstTableObj = new SaleMstTable(m_db, m_bizMode);
                 mstTableObj.UpdateAccountbook(int.Parse(_mastCode));
@@ -1714,7 +1714,7 @@ namespace ZenroVia
             // 유통기한 처리
             if (Program.G_AddonExpriation)
             {
-                if ((int)m_bizMode == 0)
+                if (m_bizMode == BizMode.BUY)
                 {
                     ExpriationStockTable.DBDeleteMidxKey(m_db, 1, _expMidx);
                 }
@@ -1753,7 +1753,7 @@ namespace ZenroVia
                 // 재고c 처리
                 if (_slipType != SaleType.Discard)
                 {
-                    if ((int)m_bizMode == 0)
+                    if (m_bizMode == BizMode.BUY)
                     {
                         StockCurrentTable.UpdateQty(m_db, cPcode, dTempAmt * -1, _scode, _ocode, false, false, _rcode, _rccode);
                     }

@@ -858,7 +858,7 @@ namespace ZenroVia
 
 			DataRow rowMst = GetAcntSaleMaster(_saleMidx);
 			if (rowMst == null) return -1;
-			if (Convert.ToSByte(rowMst["acnt_stat"]) > 0) return -1;
+			if (Convert.ToSByte(rowMst["acnt_stat"]) > (sbyte)AccountbookSATE.NO_DATA_SAVED) return -1;
 
 			int resultMidx = -1;
 			if (m_bizMode == BizMode.BUY)

@@ -16,10 +16,10 @@ namespace ZenroVia
         public bool isOldCreated = false;
 
         public SaleOrderMstTable(Database _db)
-            : base(_db, TABLE_NAMES[1], CODE_FIELD, true)
+            : base(_db, TABLE_NAMES[(int)BizMode.SALE], CODE_FIELD, true)
         {
-            TABLE_NAME = TABLE_NAMES[1];
-            TABLE_DET_NAME = TABLE_DET_NAMES[1];
+            TABLE_NAME = TABLE_NAMES[(int)BizMode.SALE];
+            TABLE_DET_NAME = TABLE_DET_NAMES[(int)BizMode.SALE];
         }
 
         public override bool InsertRow(DataRow _dtRow, bool _isCheckedValidity = false)
