@@ -666,7 +666,7 @@ namespace ZenroVia
                         sSql += " " + sKey;
                         sSql += ", '" + Program.G_Today + "'";
                         sSql += ", " + sPcode;
-                        sSql += ", " + 2.ToString();
+                        sSql += ", 2";
                         sSql += ", '" + GMod.CnvSQLData(sLogM + (bStateResetYn ? "[대기상태로 변경]" : "[상태변경실패]")) + "'";
                         sSql += ", 2";
                         sSql += " )";
@@ -748,7 +748,7 @@ namespace ZenroVia
                 MsgRun(sMsg);
 
                 //로그 남기기
-                SaveCollect(_nRow, double.Parse(dtReturn.Rows.Count.ToString()), 0);
+                SaveCollect(_nRow, dtReturn.Rows.Count, 0);
 
                 if (OrderSyncClose())
                 {
@@ -859,7 +859,7 @@ namespace ZenroVia
                 MsgRun(sMsg);
 
                 //로그 남기기
-                SaveCollect(_nRow, double.Parse(dtReturn.Rows.Count.ToString()), 0);
+                SaveCollect(_nRow, dtReturn.Rows.Count, 0);
 
                 if (OrderSyncClose())
                 {
@@ -2387,9 +2387,6 @@ namespace ZenroVia
             string sSql = string.Empty;
             double dbTotalAmt = 0;
 
-            _ = string.Empty;
-            _ = string.Empty;
-
             double dbSavePoint = 0;
 
             if (int.Parse(_nKeyRow["sync_type"].ToString()) == 0)
@@ -3362,7 +3359,7 @@ namespace ZenroVia
                 MsgRun(sMsg);
 
                 //로그 남기기
-                SaveCollect_Cafe24(_nRow, double.Parse(dtReturn.Rows.Count.ToString()), 0);
+                SaveCollect_Cafe24(_nRow, dtReturn.Rows.Count, 0);
 
                 if (OrderSyncClose())
                 {
@@ -4012,7 +4009,7 @@ namespace ZenroVia
 
             dTotAmt = (dQty * dPrice) - dDc;
 
-            TableBase.TaxType tax_type = (TableBase.TaxType)Convert.ToSByte(iTax);
+            TableBase.TaxType tax_type = (TableBase.TaxType)iTax;
             TableBase.TaxCalculateType taxcal_type = (TableBase.TaxCalculateType)Convert.ToInt32(_nRow_Cust["vattype"]);
 
             FnPrice.GetPriceAmtVatByTotal(dTotAmt, dQty, tax_type, taxcal_type, out _, out dSupAmt, out dVat);
@@ -4840,9 +4837,6 @@ namespace ZenroVia
 
             string sSql = string.Empty;
             double dbTotalAmt = 0;
-
-            _ = string.Empty;
-            _ = string.Empty;
 
             double dbSavePoint = 0;
 

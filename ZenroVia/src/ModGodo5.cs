@@ -140,7 +140,7 @@ namespace ZenroVia
                 listener = new TcpListener(IPAddress.Any, dataUrl.Port);
                 listener.Start();
                 string sDataUrl = dataUrl + "godo5_stock_" + _sPcode + ".xml";
-                Task serve = Task.Run(() => ServeOnce(listener, sDataXml));
+                Task.Run(() => ServeOnce(listener, sDataXml));
 
                 NameValueCollection param = new NameValueCollection();
                 param["data_url"] = sDataUrl;

@@ -861,16 +861,11 @@ namespace ZenroVia
             int iPcode_new = (int)_dtRow["pcode"];
             int iScode_new = (int)_dtRow["scode"];
 
-            int iRcode_new_norm = -1, iRccode_new_norm = -1;
-
             if (Program.G_AddonWms)
             {
-                iRcode_new_norm = (int)_dtRow["rcode"];
-                iRccode_new_norm = (int)_dtRow["rccode"];
+                iRcode_new = (int)_dtRow["rcode"];
+                iRccode_new = (int)_dtRow["rccode"];
             }
-
-            iRcode_new = iRcode_new_norm;
-            iRccode_new = iRccode_new_norm;
 
             int iOcode_new = (int)_dtRowMst["ocode"];
             double dQty_new = (double)_dtRow["qty"];
@@ -2274,8 +2269,6 @@ namespace ZenroVia
                     dRcQty = 0;
                     for (int k = 0; k < dr.Length; k++)
                     {
-                        dr[k]["expriation_date"].ToString();
-
                         dRcQty = (double)dr[k]["c_qty"];
 
                         if (dQty <= dRcQty)
@@ -2371,8 +2364,6 @@ namespace ZenroVia
                     dRcQty = 0;
                     for (int k = 0; k < dr.Length; k++)
                     {
-                        dr[k]["expriation_date"].ToString();
-
                         dRcQty = (double)dr[k]["c_qty"];
 
                         if (dQty <= dRcQty)

@@ -61,7 +61,7 @@ namespace ZenroVia
                         continue;
 
                     sQuery = "";
-                    sQuery = $"INSERT INTO {"melsavia_collect_stock"}(g5_kcode, pcode, trans_state, data_created) VALUES ";
+                    sQuery = "INSERT INTO melsavia_collect_stock(g5_kcode, pcode, trans_state, data_created) VALUES ";
                     sQuery += "(" + sGodoKey;
                     sQuery += ", " + _iPcode.ToString();
                     sQuery += ", 0";
@@ -412,7 +412,7 @@ namespace ZenroVia
             if (isExistRow)
             {   //기존 재고 가져옴
                 sb.Clear();
-                sQuery = $"UPDATE {"stock_current"} SET ";
+                sQuery = "UPDATE stock_current SET ";
                 _db.UpdateAppendN(sb, "qty", $"ROUND((qty + {_addQty.ToString()}), 5)");
                 sb.Append($" WHERE pcode = {_pcode} AND ocode = {_ocode} AND scode = {_scode}");
                 sQuery += sb.ToString();
@@ -430,7 +430,7 @@ namespace ZenroVia
             else
             {
                 sb.Clear();
-                sQuery = $"INSERT INTO {"stock_current"}(pcode, ocode, scode, qty) VALUES (";
+                sQuery = "INSERT INTO stock_current(pcode, ocode, scode, qty) VALUES (";
                 _db.InsertAppendN(sb, _pcode);
                 _db.InsertAppendN(sb, _ocode);
                 _db.InsertAppendN(sb, _scode);
@@ -561,7 +561,7 @@ namespace ZenroVia
             if (isExistRow)
             {   //기존 재고 가져옴
                 sb.Clear();
-                sQuery = $"UPDATE {"stock_current"} SET ";
+                sQuery = "UPDATE stock_current SET ";
                 _db.UpdateAppendN(sb, "qty", $"ROUND((qty + {_addQty.ToString()}), 5)");
                 sb.Append($" WHERE pcode = {_pcode} AND ocode = {_ocode} AND scode = {_scode} AND rcode = {_rcode} AND rccode = {_rccode}");
                 sQuery += sb.ToString();
@@ -579,7 +579,7 @@ namespace ZenroVia
             else
             {
                 sb.Clear();
-                sQuery = $"INSERT INTO {"stock_current"}(pcode, ocode, scode, rcode, rccode, qty) VALUES (";
+                sQuery = "INSERT INTO stock_current(pcode, ocode, scode, rcode, rccode, qty) VALUES (";
                 _db.InsertAppendN(sb, _pcode);
                 _db.InsertAppendN(sb, _ocode);
                 _db.InsertAppendN(sb, _scode);
