@@ -1839,7 +1839,7 @@ namespace ZenroVia
         /// 기본값이 설정된 새로운 행객체를 생성합니다. (중간삽입 가능)
         /// </summary>
         /// <param name="_dtTable">생성할 행이 속하는 테이블객체</param>
-        /// <param name="_insertPos">삽입될 위치 (하이픈은 마지막에 삽입됨)</param>
+        /// <param name="_insertPos">삽입될 위치 (-1 이면 마지막에 삽입됨)</param>
         public override DataRow GetNewRow(DataTable _dtTable, int _insertPos)
         {
             DataRow _dr = base.GetNewRow(_dtTable, _insertPos);
