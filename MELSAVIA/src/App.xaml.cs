@@ -7,7 +7,7 @@ namespace MELSAVIA
 {
 	/// <summary>
 	/// 프로그램 시작: 설정의 DB 에 접속하고, 설정의 사용자로 로그인한 뒤 메인창을 띄운다.
-	/// (이 커밋에는 로그인 화면이 없다)
+	/// (로그인 화면은 없다)
 	/// </summary>
 	public partial class App : Application
 	{

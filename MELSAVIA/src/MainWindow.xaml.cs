@@ -70,7 +70,7 @@ namespace MELSAVIA
 			}
 		}
 
-		private Dictionary<string, string> menuItemsALias = new Dictionary<string, string>();
+		private Dictionary<string, string> menuItemsAlias = new Dictionary<string, string>();
 
 		#region 이벤트 핸들러 
 
@@ -366,7 +366,6 @@ namespace MELSAVIA
 					return;
 				}
 
-				BrushConverter bc = new BrushConverter();
 				dockPanel.Background = nomalDockPanelColor;
 			}
 			catch (Exception ex)
@@ -515,7 +514,7 @@ namespace MELSAVIA
 			string sPara3 = string.Empty;
 			sPara3 = "ZenroVia.exe";
 
-			sPara1 = 99.ToString();
+			sPara1 = "99";
 			sPara2 = GVar.Db.DbHost;
 			if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + sPara3))
 			{
@@ -627,7 +626,7 @@ namespace MELSAVIA
 		}
 		
 		/// <summary>
-		/// (0)제목 설정
+		/// 제목 설정
 		/// </summary>
 		private void SetTitle()
 		{
@@ -750,25 +749,23 @@ namespace MELSAVIA
 
 			StackPanel sp = new StackPanel();
 
-			string sStr = string.Empty;
+			string sIconFileName = string.Empty;
 			if (_item.Icon != null)
 			{
-				ImageSource myIcon = ((Image)_item.Icon).Source;
-
 				string[] arrValue = ((System.Windows.Controls.Image)_item.Icon).Source.ToString().Split('/');
 
-				sStr = arrValue[arrValue.Length - 1];
+				sIconFileName = arrValue[arrValue.Length - 1];
 			}
 
-			if (sStr != String.Empty)
+			if (sIconFileName != String.Empty)
 			{
-				sStr = sStr.Replace("16", "32");
+				sIconFileName = sIconFileName.Replace("16", "32");
 			}
 			Image newIcon = null;
 			Uri bitImageUri = null;
-			if (sStr != string.Empty)
+			if (sIconFileName != string.Empty)
 			{
-				bitImageUri = new Uri("/Images/" + sStr, UriKind.Relative);
+				bitImageUri = new Uri("/Images/" + sIconFileName, UriKind.Relative);
 			}
 
 			newIcon = new Image();
@@ -794,9 +791,9 @@ namespace MELSAVIA
 			TextBlock newLabel = new TextBlock();
 			newLabel.HorizontalAlignment = HorizontalAlignment.Center;
 
-			if (menuItemsALias.ContainsKey(_item.Name) && menuItemsALias[_item.Name] != string.Empty)
+			if (menuItemsAlias.ContainsKey(_item.Name) && menuItemsAlias[_item.Name] != string.Empty)
 			{
-				newLabel.Text = menuItemsALias[_item.Name];
+				newLabel.Text = menuItemsAlias[_item.Name];
 			}
 			else
 			{
@@ -989,7 +986,7 @@ namespace MELSAVIA
 
 				if (documentItem != null)
 				{
-					if (dockManager.DockController.Close((BaseLayoutItem)documentItem) == false)
+					if (dockManager.DockController.Close(documentItem) == false)
 					{
 						return false;
 					}
@@ -1076,7 +1073,7 @@ namespace MELSAVIA
 		/// <returns></returns>
 		public MdiChildCommon MdiChildShow(MdiChildCommon _control, bool _allowMultiInstance, bool _isInsertTab)
 		{
-			DocumentGroup ownerMuiChild = null;
+			DocumentGroup ownerMdiGroup = null;
 			string controlName = string.Format("{0}_{1}", _control.GetType().Name, _control.Name);	// Second Kye (group 사용시 수행됨);
 
 			if (dockManager.DecomposedItems.Count > 0)
@@ -1090,27 +1087,27 @@ namespace MELSAVIA
 				{
 					if (dockManager.DockController.ActiveItem == null)
 					{
-						ownerMuiChild = dockManager.GetItem("BaseDocumentGroup") as DocumentGroup;						
+						ownerMdiGroup = dockManager.GetItem("BaseDocumentGroup") as DocumentGroup;						
 					}
 					else
 					{
-						ownerMuiChild = (DocumentGroup)dockManager.DockController.ActiveItem.Parent;
+						ownerMdiGroup = (DocumentGroup)dockManager.DockController.ActiveItem.Parent;
 					}
 				}
 				catch
 				{
-					ownerMuiChild = dockManager.GetItem("BaseDocumentGroup") as DocumentGroup;
+					ownerMdiGroup = dockManager.GetItem("BaseDocumentGroup") as DocumentGroup;
 				}
 			}
 
-			if (ownerMuiChild == null)
+			if (ownerMdiGroup == null)
 			{
-				ownerMuiChild = new DocumentGroup();
-				ownerMuiChild.Name = "BaseDocumentGroup";
-				ownerMuiChild.TabContentCacheMode = TabContentCacheMode.CacheTabsOnSelecting;
-				ownerMuiChild.ClosePageButtonShowMode = ClosePageButtonShowMode.InActiveTabPageAndTabControlHeader;
+				ownerMdiGroup = new DocumentGroup();
+				ownerMdiGroup.Name = "BaseDocumentGroup";
+				ownerMdiGroup.TabContentCacheMode = TabContentCacheMode.CacheTabsOnSelecting;
+				ownerMdiGroup.ClosePageButtonShowMode = ClosePageButtonShowMode.InActiveTabPageAndTabControlHeader;
 
-				dockManager.LayoutRoot.Add(ownerMuiChild);
+				dockManager.LayoutRoot.Add(ownerMdiGroup);
 			}
 
 			if (_allowMultiInstance == false)
@@ -1135,12 +1132,12 @@ namespace MELSAVIA
 
 			if (_isInsertTab == false)
 			{
-				ownerMuiChild.Add(documentPanel);
+				ownerMdiGroup.Add(documentPanel);
 			}
 
 			else
 			{
-				ownerMuiChild.Insert(ownerMuiChild.SelectedTabIndex + 1, documentPanel);
+				ownerMdiGroup.Insert(ownerMdiGroup.SelectedTabIndex + 1, documentPanel);
 			}
 
 			_control.SetPanel(documentPanel, this);

@@ -1,5 +1,5 @@
-// MainWindow 가 가져오는(using) 이름공간 중 이 커밋에 내용이 없는 것들.
-// 백업 화면, 대화상자들은 이 커밋에 없다: 이름공간만 있도록 둔다.
+// MainWindow 가 가져오는(using) 이름공간 중 내용이 없는 것들.
+// 백업 화면, 대화상자들은 없다: 이름공간만 있도록 둔다.
 namespace MELSAVIA.BackupUI
 {
 	internal static class NamespaceDoc
